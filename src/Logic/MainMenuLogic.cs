@@ -52,7 +52,7 @@ namespace RentaBex.PlayReal.Samples.Logic
         {
             // Below Connected there is nothing to close, so the disconnect event is raised
             // directly and listeners still hear it.
-            if (ServerConnection.ConnectionState >= ServerConnectionState.Connected)
+            if (ServerConnection.ConnectionState >= ServerConnection.EConnectionState.Connected)
             {
                 ServerConnection.Disconnect();
             }

@@ -1,4 +1,3 @@
-using RentaBex.PlayReal.Plugin.Utils.Extensions;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -61,13 +61,13 @@ namespace RentaBex.PlayReal.Samples.Views
         {
             switch (PlayRealManager.Instance.Persistence.GameType)
             {
-                case GameType.Local:
+                case GameType.LOCAL:
                     _gameplayLogic = new LocalGameplayLogic(PlayRealManager.Instance.Persistence, ui.Dice);
                     break;
-                case GameType.Distant:
+                case GameType.ONLINE:
                     _gameplayLogic = new DistantGameplayLogic(PlayRealManager.Instance.ServerConnection, PlayRealManager.Instance.Persistence, ui.Dice);
                     break;
-                case GameType.Replay:
+                case GameType.REPLAY:
                     _gameplayLogic = new ReplayGameplayLogic(PlayRealManager.Instance.Persistence, ui.Dice);
                     break;
             }
@@ -85,7 +85,7 @@ namespace RentaBex.PlayReal.Samples.Views
             // The presence, abort, quit, join and connection events exist only on
             // DistantGameplayLogic. Chat exists only here, so _chatLogic stays null for local and
             // replay games.
-            if (PlayRealManager.Instance.Persistence.GameType == GameType.Distant)
+            if (PlayRealManager.Instance.Persistence.GameType == GameType.ONLINE)
             {
                 ((DistantGameplayLogic)_gameplayLogic).PlayerPresenceUpdatedEvent += GameplayLogic_PlayerPresenceUpdatedEvent;
                 ((DistantGameplayLogic)_gameplayLogic).RefreshGameStatusEvent += GameplayLogic_RefreshGameStatusEvent;
@@ -146,7 +146,7 @@ namespace RentaBex.PlayReal.Samples.Views
 
             string text = string.Empty;
 
-            if (PlayRealManager.Instance.Persistence.GameType != GameType.Distant)
+            if (PlayRealManager.Instance.Persistence.GameType != GameType.ONLINE)
             {
                 forfeitButton.gameObject.SetActive(true);
                 leaveButton.gameObject.SetActive(false);

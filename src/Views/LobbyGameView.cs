@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using RentaBex.PlayReal.Plugin.Domain.Players;
 using RentaBex.PlayReal.Plugin.Manager;
-using RentaBex.PlayReal.Samples.Domain;
 using RentaBex.PlayReal.Samples.Domain.GameState.Events;
 using RentaBex.PlayReal.Samples.Logic;
 using RentaBex.PlayReal.Samples.UI.LobbyGame;

@@ -1,0 +1,59 @@
+// Stand-in for the engine's UnityEngine.EventSystems: pointer event data, raycast results and the pointer handler interfaces.
+namespace UnityEngine.EventSystems;
+
+/// <summary>The event system (a plain object here).</summary>
+public class EventSystem
+{
+    /// <summary>The current event system.</summary>
+    public static EventSystem current { get; set; } = new EventSystem();
+}
+
+/// <summary>Data of a UI event.</summary>
+public class BaseEventData
+{
+    /// <summary>Makes the data.</summary>
+    public BaseEventData(EventSystem eventSystem) { }
+}
+
+/// <summary>Data of a pointer event.</summary>
+public class PointerEventData : BaseEventData
+{
+    /// <summary>The pointer's position.</summary>
+    public Vector2 position;
+
+    /// <summary>The object being dragged.</summary>
+    public GameObject pointerDrag;
+
+    /// <summary>The object pressed, as hit.</summary>
+    public GameObject rawPointerPress;
+
+    /// <summary>The object that handles the press.</summary>
+    public GameObject pointerPress;
+
+    /// <summary>Makes the data.</summary>
+    public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+}
+
+/// <summary>One object hit by a raycast.</summary>
+public struct RaycastResult
+{
+    /// <summary>The object hit.</summary>
+    public GameObject gameObject { get; set; }
+}
+
+/// <summary>Marker of event handlers.</summary>
+public interface IEventSystemHandler { }
+
+/// <summary>Handles a pointer press.</summary>
+public interface IPointerDownHandler : IEventSystemHandler
+{
+    /// <summary>Called on a press.</summary>
+    void OnPointerDown(PointerEventData eventData);
+}
+
+/// <summary>Handles a drop.</summary>
+public interface IDropHandler : IEventSystemHandler
+{
+    /// <summary>Called on a drop.</summary>
+    void OnDrop(PointerEventData eventData);
+}

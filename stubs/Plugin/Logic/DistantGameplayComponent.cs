@@ -1,0 +1,176 @@
+// Stand-in for the game plugin's DistantGameplayComponent: joins a distant gameplay logic to the game server.
+using System.Collections.Generic;
+using com.zenmerix;
+using com.zenmerix.async;
+using RentaBex.PlayReal.Plugin.Domain.GameState;
+using RentaBex.PlayReal.Plugin.Domain.Players;
+using RentaBex.PlayReal.Plugin.Manager.Persistence;
+using RentaBex.PlayReal.Plugin.Network;
+
+namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
+{
+    /// <summary>
+    /// Passes the server's notices about the current game to a distant gameplay logic, and the
+    /// logic's commits and leaving to the server. Notices about other games are ignored.
+    /// </summary>
+    public class DistantGameplayComponent<TState, TMessage> where TState : GameStateBase
+    {
+        private readonly ServerConnection serverConnection;
+        private readonly Persistence persistence;
+        private readonly IDistantGameplayLogic<TState, TMessage> logic;
+        private int gameId;
+        private bool gameOver;
+
+        /// <summary>Component of this logic, on this connection.</summary>
+        public DistantGameplayComponent(ServerConnection serverConnection, Persistence persistence, IDistantGameplayLogic<TState, TMessage> logic)
+        {
+            this.serverConnection = serverConnection;
+            this.persistence = persistence;
+            this.logic = logic;
+        }
+
+        /// <summary>Listens to the server for the current game (Persistence.CurrentGameDetails).</summary>
+        public void Init()
+        {
+            this.gameId = this.persistence.CurrentGameDetails.game_id;
+            this.serverConnection.GameStatusReportAllEvent += this.OnStatusReports;
+            this.serverConnection.MultiCastDataEvent += this.OnData;
+            this.serverConnection.GamePresenceEvent += this.OnPresence;
+            this.serverConnection.PlayerJoinedGameEvent += this.OnPlayerJoined;
+            this.serverConnection.PlayerTimeoutEvent += this.OnPlayerOut;
+            this.serverConnection.GameAbortedEvent += this.OnAborted;
+            this.serverConnection.GameOverEvent += this.OnGameOver;
+            this.serverConnection.GameOutcomeEvent += this.OnOutcome;
+        }
+
+        /// <summary>
+        /// Stores the logic's state on the server with the turn order; when nextPlayer, the order
+        /// first moves on one (head to tail) in the state itself, so later sends of it carry it.
+        /// </summary>
+        public void CommitAction(bool nextPlayer)
+        {
+            List<int> nextPlayers = this.logic.GameState.NextPlayers;
+            if (nextPlayer)
+            {
+                nextPlayers.Add(nextPlayers[0]);
+                nextPlayers.RemoveAt(0);
+            }
+            this.serverConnection.CommitRequest(this.gameId, this.logic.GameState, nextPlayers);
+        }
+
+        /// <summary>Tells the server the player leaves the game for now (it can be resumed).</summary>
+        public void LeaveGame()
+        {
+            this.serverConnection.LeaveGameRequest(this.gameId);
+        }
+
+        /// <summary>Stops listening to the server.</summary>
+        public void Dispose()
+        {
+            this.serverConnection.GameStatusReportAllEvent -= this.OnStatusReports;
+            this.serverConnection.MultiCastDataEvent -= this.OnData;
+            this.serverConnection.GamePresenceEvent -= this.OnPresence;
+            this.serverConnection.PlayerJoinedGameEvent -= this.OnPlayerJoined;
+            this.serverConnection.PlayerTimeoutEvent -= this.OnPlayerOut;
+            this.serverConnection.GameAbortedEvent -= this.OnAborted;
+            this.serverConnection.GameOverEvent -= this.OnGameOver;
+            this.serverConnection.GameOutcomeEvent -= this.OnOutcome;
+        }
+
+        // Seats (made once, then only their presence), the stored state unless the local one is
+        // longer, and the turn order, from the current game's report.
+        private void OnStatusReports(List<StatusReport> reports)
+        {
+            StatusReport report = reports.Find(r => r.game_id == this.gameId);
+            if (report == null)
+                return;
+
+            List<Player> players = new List<Player>(report.players);
+            players.Sort((a, b) => a.id.CompareTo(b.id));
+            if (this.logic.PlayersSeats.Count == 0)
+            {
+                this.logic.PlayersSeats = players.ConvertAll<IPlayerSeat>(p => p.w_w_w_id == this.persistence.ConnectedPlayer.w_w_w_id
+                    ? new LocalPlayerSeat(p)
+                    : new DistantPlayerSeat(p, p.online));
+            }
+            else
+            {
+                players.ForEach(p => { if (this.Seat(p.id) is DistantPlayerSeat seat) seat.Online = p.online; });
+            }
+
+            TState stored = report.GetState<TState>();
+            if (stored != null && stored.Events.Count >= this.logic.GameState.Events.Count)
+                this.logic.GameState = stored;
+
+            this.logic.UpdateNextPlayer(report.next_player_ids, false);
+            this.logic.RefreshGameStatus(report);
+        }
+
+        // Messages of a finished game (the NEXTPLAYER sent after the game over) are dropped.
+        private void OnData(int gameId, int from, object message)
+        {
+            if (gameId == this.gameId && !this.gameOver && message is TMessage received)
+                this.logic.MessageReceived(received);
+        }
+
+        private void OnPresence(GamePresenceRequest request)
+        {
+            if (request.game_id == this.gameId && this.Seat(request.player_id) is DistantPlayerSeat seat)
+            {
+                seat.Online = request.online;
+                this.logic.PlayerPresenceUpdated();
+            }
+        }
+
+        private void OnPlayerJoined(PlayerJoinedGameRequest request)
+        {
+            if (request.game_id == this.gameId && this.Seat(request.player.id) is DistantPlayerSeat seat)
+            {
+                seat.Online = true;
+                this.logic.PlayerJoinGame(seat);
+            }
+        }
+
+        // When the player out was playing and at least two remain, the turn passes on.
+        private void OnPlayerOut(PlayerTimeoutRequest request)
+        {
+            IPlayerSeat seat = request.game_id == this.gameId ? this.Seat(request.player.id) : null;
+            if (seat == null)
+                return;
+
+            if (request.player.w_w_w_id == this.persistence.ConnectedPlayer.w_w_w_id)
+                this.logic.LocalPlayerQuitGame(seat, request.status);
+            else
+                this.logic.OtherPlayerQuitGame(seat, request.status);
+
+            if (this.logic.CurrentPlayer == seat && request.next_player_ids.Count >= 2)
+                this.logic.UpdateNextPlayer(request.next_player_ids, false);
+        }
+
+        private void OnAborted(GameAbortedRequest request)
+        {
+            if (request.game_id == this.gameId)
+                this.logic.GameAborted(request);
+        }
+
+        private void OnGameOver(GameOverRequest request)
+        {
+            if (request.game_id == this.gameId)
+            {
+                this.gameOver = true;
+                this.logic.SetGameOver();
+            }
+        }
+
+        private void OnOutcome(GameOutcomeRequest request)
+        {
+            if (request.game_id == this.gameId)
+                this.logic.SetGameOutcome(false);
+        }
+
+        private IPlayerSeat Seat(int localId)
+        {
+            return this.logic.PlayersSeats.Find(s => s.LocalId == localId);
+        }
+    }
+}
