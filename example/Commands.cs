@@ -122,13 +122,16 @@ public static class Commands
 
     private static string NotFound(string name) => "no object named " + name + " in the scene (show lists them)";
 
-    /// <summary>Runs n frames of Step game time, each with a short real pause so server replies can arrive.</summary>
+    /// <summary>Real pause of each frame run by the verbs: Step in the program, so that `wait` lets that much time pass; short in tests.</summary>
+    public static int PauseMilliseconds = 2;
+
+    /// <summary>Runs n frames of Step game time, each with a real pause so server replies can arrive.</summary>
     private static void Frames(int n)
     {
         for (int i = 0; i < n; i++)
         {
             EngineHost.Frame(Step);
-            Thread.Sleep(2);
+            Thread.Sleep(PauseMilliseconds);
         }
     }
 

@@ -21,6 +21,7 @@ internal static class Program
         int port = values.Length > 1 ? int.Parse(values[1]) : 5000;
         string saveDir = Path.GetFullPath(values.Length > 2 ? values[2] : "./saves");
         Host.Start(host, port, saveDir, log);
+        Commands.PauseMilliseconds = (int)(Commands.Step * 1000);
 
         // Lines are read on a background thread and performed on this (the main loop) thread.
         BlockingCollection<string> lines = new BlockingCollection<string>();
