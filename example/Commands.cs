@@ -135,7 +135,7 @@ public static class Commands
         }
     }
 
-    /// <summary>One line per active popup, text, button, toggle, field, dropdown, die, shown image and current player.</summary>
+    /// <summary>One line per active popup, text, button, toggle, field, dropdown, drag item, die, shown image and current player.</summary>
     private static string Show()
     {
         StringBuilder sb = new StringBuilder("scene " + EngineHost.ActiveSceneName);
@@ -158,6 +158,8 @@ public static class Commands
                 Line("field", name, ": " + Quote(field.text) + (field.interactable && !field.readOnly ? string.Empty : " (read-only)"));
             if (go.GetComponent<Dropdown>() is Dropdown dropdown)
                 Line("dropdown", name, ": " + dropdown.value + " [" + string.Join("|", dropdown.options.ConvertAll(o => o.text)) + "]");
+            if (go.GetComponent<Draggable>() != null)
+                Line("draggable", name, string.Empty);
             if (go.GetComponent<Die>() is Die die)
                 Line("die", name, ": " + (GameScene.FaceUp(die) is int face && face > 0 ? face.ToString() : "rolling") + (die.Selected ? " picked" : string.Empty));
             if (go.GetComponent<Image>() is Image image && Kit.ShownImages.Contains(image))

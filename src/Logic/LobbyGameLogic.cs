@@ -128,6 +128,7 @@ namespace RentaBex.PlayReal.Samples.Logic
 		{
 			// Set before the request so that replies can be matched to this game.
 			Persistence.CurrentGameDetails = gameDetails;
+			Persistence.InvitationAcceptedByPlayers = new List<int>();
 			Persistence.GameType = GameType.ONLINE;
 
 			//Envoi de la demande

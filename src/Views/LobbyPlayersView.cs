@@ -58,7 +58,7 @@ namespace RentaBex.PlayReal.Samples.Views
 
         private LobbyPlayersLogic _lobbyPlayersLogic;
         /// <summary>
-        /// Items made so far; the list is rebuilt by reusing them in order.
+        /// Items made so far; the list is rebuilt by reusing them.
         /// </summary>
         private readonly List<LobbyPlayerItem> _lobbyPlayerItems = new List<LobbyPlayerItem>();
         private bool _isDestroyed;
@@ -74,6 +74,11 @@ namespace RentaBex.PlayReal.Samples.Views
         {
             // Set before detaching, so events already queued for this view are ignored.
             _isDestroyed = true;
+            // Destroyed before its Start ran (its scene was left at once): nothing to detach.
+            if (_lobbyPlayersLogic == null)
+            {
+                return;
+            }
             if (Instance == this)
             {
                 Instance = null;
@@ -110,36 +115,49 @@ namespace RentaBex.PlayReal.Samples.Views
                 return;
             }
 
-            List<IPlayer> players;
+            // An item's popup reads all three lists (GetBuddy, GetBuddyStatus), so no player is
+            // shown until all three have arrived.
+            List<IPlayer> online = _lobbyPlayersLogic.GetOnlinePlayers();
+            List<IPlayer> friends = _lobbyPlayersLogic.GetFriendsPlayers();
+            List<IPlayer> ignored = _lobbyPlayersLogic.GetIgnoredPlayers();
+            List<IPlayer> players = new List<IPlayer>();
             string tag = NotDroppableTag;
-            if (ui.FriendsTab.isOn)
+            bool arrived = online != null && friends != null && ignored != null;
+            if (arrived && ui.FriendsTab.isOn)
             {
-                players = _lobbyPlayersLogic.GetFriendsPlayers();
+                players = friends;
                 tag = FriendTag;
             }
-            else if (ui.IgnoredTab.isOn)
+            else if (arrived && ui.IgnoredTab.isOn)
             {
-                players = _lobbyPlayersLogic.GetIgnoredPlayers();
+                players = ignored;
             }
-            else
+            else if (arrived)
             {
-                players = _lobbyPlayersLogic.GetOnlinePlayers();
                 // The connected player is not listed among the online players.
-                if (players != null)
-                {
-                    int connectedId = PlayRealManager.Instance.Persistence.ConnectedPlayer.w_w_w_id;
-                    players.RemoveAll(p => p.w_w_w_id == connectedId);
-                }
-            }
-            // A list that has not arrived yet shows as empty.
-            if (players == null)
-            {
-                players = new List<IPlayer>();
+                int connectedId = PlayRealManager.Instance.Persistence.ConnectedPlayer.w_w_w_id;
+                players = online.FindAll(p => p.w_w_w_id != connectedId);
             }
 
+            // A player gets back the item that showed them before, so an item keeps its player's
+            // name across tabs and refreshes; the other players take the items left over.
+            List<LobbyPlayerItem> free = new List<LobbyPlayerItem>(_lobbyPlayerItems);
+            List<LobbyPlayerItem> kept = players.ConvertAll(p => free.Find(it => it.Player != null && it.Player.w_w_w_id == p.w_w_w_id));
+            free.RemoveAll(kept.Contains);
             for (int i = 0; i < players.Count; i++)
             {
-                LobbyPlayerItem item = i < _lobbyPlayerItems.Count ? _lobbyPlayerItems[i] : CreateLobbyPlayerItem();
+                LobbyPlayerItem item = kept[i];
+                if (item == null && free.Count > 0)
+                {
+                    item = free[0];
+                    free.RemoveAt(0);
+                }
+                else if (item == null)
+                {
+                    item = CreateLobbyPlayerItem();
+                }
+                // Items are listed in the players' order.
+                item.transform.SetAsLastSibling();
                 item.gameObject.SetActive(true);
                 item.Player = players[i];
                 item.name = "LobbyPlayerItem " + players[i].name;
@@ -148,9 +166,9 @@ namespace RentaBex.PlayReal.Samples.Views
                 item.ui.Draggable.gameObject.tag = tag;
             }
 
-            for (int i = players.Count; i < _lobbyPlayerItems.Count; i++)
+            foreach (LobbyPlayerItem item in free)
             {
-                _lobbyPlayerItems[i].gameObject.SetActive(false);
+                item.gameObject.SetActive(false);
             }
         }
 

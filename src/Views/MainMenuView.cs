@@ -57,6 +57,11 @@ namespace RentaBex.PlayReal.Samples.Views
         {
             // Set before detaching, so events already queued for this view are ignored.
             _isDestroyed = true;
+            // Destroyed before its Start ran (its scene was left at once): nothing to detach.
+            if (_mainMenuLogic == null)
+            {
+                return;
+            }
             _mainMenuLogic.ConnectedToServerEvent -= MainMenuLogic_ConnectedToServerEvent;
             _mainMenuLogic.DisconnectedFromServerEvent -= MainMenuLogic_DisconnectedFromServerEvent;
             _mainMenuLogic.AuthenticatedEvent -= MainMenuLogic_AuthenticatedEvent;
@@ -83,6 +88,12 @@ namespace RentaBex.PlayReal.Samples.Views
             if (state == ServerConnection.EConnectionState.Authenticated && PlayRealManager.Instance.Persistence.ConnectedPlayer != null)
             {
                 _signedInPlayerName = PlayRealManager.Instance.Persistence.ConnectedPlayer.name;
+                // The signed-in player's toggle shows as chosen again; switching it on selects it.
+                PlayerToggle signedInToggle = ui.PlayerToggles.Find(pt => pt.Login == _signedInPlayerName);
+                if (signedInToggle != null)
+                {
+                    signedInToggle.ui.Toggle.isOn = true;
+                }
             }
             RefreshState();
         }

@@ -143,6 +143,13 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
             else
                 this.logic.OtherPlayerQuitGame(seat, request.status);
 
+            // A player out of the game is no longer present in it (as the server's reports say).
+            if (seat is DistantPlayerSeat distant)
+            {
+                distant.Online = false;
+                this.logic.PlayerPresenceUpdated();
+            }
+
             if (this.logic.CurrentPlayer == seat && request.next_player_ids.Count >= 2)
                 this.logic.UpdateNextPlayer(request.next_player_ids, false);
         }
