@@ -173,15 +173,12 @@ public static class Commands
     /// <summary>The scene's object with this name (active or not), or null.</summary>
     private static GameObject Find(string name) => Walk().Find(e => e.Name == name).Go;
 
-    /// <summary>Every object under the scene's roots, depth first, with its unique name.</summary>
+    /// <summary>Every object under the scene's root, depth first, with its unique name.</summary>
     private static List<(GameObject Go, string Name)> Walk()
     {
         List<(GameObject, string)> all = new List<(GameObject, string)>();
-        foreach (GameObject root in Kit.Roots)
-        {
-            if (root != null)
-                Visit(root, null, all);
-        }
+        if (Kit.Root != null)
+            Visit(Kit.Root, null, all);
         return all;
     }
 

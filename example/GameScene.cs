@@ -20,7 +20,7 @@ namespace Example;
 internal static class GameScene
 {
     /// <summary>Local euler angles that show faces 1 to 6 on top.</summary>
-    public static readonly Vector3[] FaceRotations =
+    private static readonly Vector3[] FaceRotations =
     {
         new Vector3(0, 0, 0), new Vector3(90, 0, 0), new Vector3(0, 0, 90),
         new Vector3(0, 0, 270), new Vector3(270, 0, 0), new Vector3(180, 0, 0),

@@ -81,7 +81,8 @@ internal static class LobbyScene
         for (int i = 0; i < 3; i++)
             ui.InvitationLobbyPlayerSlots.Add(Kit.Slot("InviteSlot" + (i + 1), ui.InvitationPlayerSlots, 100 + 100 * i, 450, inviteFirst,
                 view.InvitationPanel_OnDraggableAdded, view.InvitationPanel_OnDraggableDeleted, LobbyPlayersView.FriendTag));
-        // The settings are their own slots, except the private toggle and password.
+        // The settings are their own slots, except the private toggle and password; nothing reads a
+        // replace-by-bot option, so its slot is empty.
         ui.CountPlayersSlot = (ui.CountPlayersDropdown = Kit.Dropdown("PlayerCount", create, view.NumberOfPlayer_OnChanged, "2", "3")).transform;
         ui.FirstPlayerSlot = (ui.FirstPlayerDropdown = Kit.Dropdown("FirstPlayer", create, null, "1", "2")).transform;
         ui.MinimumKarmaSlot = (ui.MinimumKarmaDropdown = Kit.Dropdown("MinKarma", create, null, "20", "40", "60")).transform;
@@ -93,7 +94,7 @@ internal static class LobbyScene
         ui.PrivatePasswordText.readOnly = true;
         ui.RankedSlot = (ui.RankedToggle = Kit.Toggle("Ranked", create, null, null)).transform;
         ui.DurationSlot = (ui.DurationDropdown = Kit.Dropdown("Duration", create, null, "1 minute", "3 minutes", "1 day", "1 week")).transform;
-        ui.ReplaceByBotSlot = (ui.ReplaceByBotToggle = Kit.Toggle("ReplaceByBot", create, null, null)).transform;
+        ui.ReplaceByBotSlot = Kit.Obj("ReplaceByBotSlot", create).transform;
         ui.CreateOnlineGameButton = Kit.Button("CreateOnlineGame", create, view.CreateGame);
 
         // Saved replays.
@@ -130,7 +131,7 @@ internal static class LobbyScene
     {
         LobbyPlayersView.UI ui = view.ui = new LobbyPlayersView.UI();
         ToggleGroup tabs = Kit.Group("PlayerTabs", canvas);
-        ui.OnlineTab = Kit.Toggle("PlayersTab", tabs.transform, tabs, view.ShowOnlineTab, true);
+        Kit.Toggle("PlayersTab", tabs.transform, tabs, view.ShowOnlineTab, true);
         ui.FriendsTab = Kit.Toggle("FriendsTab", tabs.transform, tabs, view.ShowFriendsTab);
         ui.IgnoredTab = Kit.Toggle("IgnoredTab", tabs.transform, tabs, view.ShowIgnoredTab);
         ui.LobbyPlayerItemsParent = Kit.Obj("Players", canvas).transform;

@@ -9,9 +9,6 @@ namespace Example;
 /// <summary>Builds scene 1_MainMenu: the MainMenuView and the objects its ui references.</summary>
 internal static class MainMenuScene
 {
-    /// <summary>The logins offered by the player toggles.</summary>
-    public static readonly string[] Logins = { "alice", "bob", "carol" };
-
     public static void Build()
     {
         Transform canvas = Kit.NewScene();
@@ -28,7 +25,7 @@ internal static class MainMenuScene
 
         // One toggle per login, named by the login.
         ToggleGroup group = Kit.Group("Players", canvas, true);
-        foreach (string login in Logins)
+        foreach (string login in new[] { "alice", "bob", "carol" })
         {
             Toggle toggle = Kit.Toggle(login, group.transform, group, view.PlayerToggle_OnChanged);
             PlayerToggle playerToggle = toggle.gameObject.AddComponent<PlayerToggle>();
@@ -36,7 +33,6 @@ internal static class MainMenuScene
             playerToggle.Login = login;
             playerToggle.ui = new PlayerToggle.UI
             {
-                Avatar = Kit.Image(login + "Avatar", toggle.transform),
                 PlayerName = Kit.Text(login + "Name", toggle.transform, login),
                 Toggle = toggle,
                 Animator = toggle.gameObject.AddComponent<Animator>(),

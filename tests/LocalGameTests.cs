@@ -126,7 +126,8 @@ namespace Tests
                 }
             }
             s = this.UntilShown("Crown3");
-            string winner = Regex.Match(s, "Winner : \\\\n(\\w[\\w ]*)\"").Groups[1].Value;
+            // The first winner shown (two players can reach three crowns in the same round).
+            string winner = Regex.Match(s, "Winner : \\\\n(\\w[\\w ]*)").Groups[1].Value;
             int seat = winner == "alice" ? 1 : 2;
             Assert.Contains($"text User{seat}Name: \"{winner}\"", s);
             Assert.Contains($"image User{seat}Crown2\nimage User{seat}Crown3", s);

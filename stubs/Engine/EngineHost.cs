@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine.Events;
 
 namespace UnityEngine;
@@ -14,11 +13,11 @@ namespace UnityEngine;
 public static class EngineHost
 {
     internal static readonly List<GameObject> objects = new List<GameObject>();
-    internal static readonly List<Object> pendingDestroy = new List<Object>();
-    internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-    // Mouse buttons (int) and keys (KeyCode): held, down/up in this frame, down/up for the next frame.
-    internal static readonly HashSet<object> held = new HashSet<object>(), pressed = new HashSet<object>(), released = new HashSet<object>();
-    private static readonly HashSet<object> nextPressed = new HashSet<object>(), nextReleased = new HashSet<object>();
+    internal static readonly List<GameObject> pendingDestroy = new List<GameObject>();
+    private static readonly List<Coroutine> coroutines = new List<Coroutine>();
+    // Keys pressed and mouse buttons released since the last frame (Input sees them during the next frame), mouse buttons held.
+    internal static readonly HashSet<object> pressed = new HashSet<object>(), released = new HashSet<object>();
+    private static readonly HashSet<object> held = new HashSet<object>();
     private static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
     private static readonly List<(Animator animator, string parameter, bool value, float seconds, Action onEnd)> clipEvents = new List<(Animator, string, bool, float, Action)>();
     private static readonly List<(double time, Animator animator, Action onEnd)> clipCalls = new List<(double, Animator, Action)>();
@@ -46,15 +45,17 @@ public static class EngineHost
         return go;
     }
 
-    /// <summary>Sets a mouse button; GetMouseButtonDown/Up are true in the next frame when this changes it.</summary>
+    /// <summary>Sets a mouse button; GetMouseButtonUp is true in the next frame when this releases it.</summary>
     public static void SetMouseButton(int button, bool down)
     {
-        if (down ? held.Add(button) : held.Remove(button))
-            (down ? nextPressed : nextReleased).Add(button);
+        if (down)
+            held.Add(button);
+        else if (held.Remove(button))
+            released.Add(button);
     }
 
     /// <summary>Presses a key: GetKeyDown is true during the next frame only.</summary>
-    public static void PressKey(KeyCode key) => nextPressed.Add(key);
+    public static void PressKey(KeyCode key) => pressed.Add(key);
 
     /// <summary>Calls onEnd seconds of game time after the trigger parameter is set, or the bool parameter changes to value.</summary>
     public static void AddClipEvent(Animator animator, string parameter, bool value, float seconds, Action onEnd) => clipEvents.Add((animator, parameter, value, seconds, onEnd));
@@ -65,24 +66,23 @@ public static class EngineHost
         Time.frameCount++;
         Time.deltaTime = deltaSeconds;
         Time.now += deltaSeconds;
-        Latch(pressed, nextPressed);
-        Latch(released, nextReleased);
 
-        foreach (MonoBehaviour b in Behaviours().Where(b => !b.started && b.isActiveAndEnabled && Object.Alive(b)))
+        foreach (MonoBehaviour b in Behaviours().Where(b => !b.started && b.isActiveAndEnabled))
         {
             b.started = true;
-            if (Call(b, "Start") is IEnumerator routine)
-                b.StartCoroutine(routine);
+            Call(b, "Start");
         }
         foreach (MonoBehaviour b in Behaviours())
-            if (b.started && b.isActiveAndEnabled && Object.Alive(b))
+            if (b.started && b.isActiveAndEnabled)
                 Call(b, "Update");
 
         foreach (Coroutine c in coroutines.ToArray())
         {
-            if (!c.done && (!Object.Alive(c.owner) || !c.owner.gameObject.activeInHierarchy))
+            if (c.done)
+                continue;
+            if (!c.owner.isActiveAndEnabled)
                 c.done = true;
-            if (!c.done && Time.frameCount > c.frame && (c.wait is Coroutine other ? other.done : Time.now >= c.resumeAt))
+            else if (Time.frameCount > c.frame && Time.now >= c.resumeAt)
                 Step(c);
         }
         coroutines.RemoveAll(c => c.done);
@@ -112,20 +112,13 @@ public static class EngineHost
         scenes.Clear();
         clipEvents.Clear();
         clipCalls.Clear();
-        foreach (HashSet<object> set in new[] { held, pressed, released, nextPressed, nextReleased })
+        foreach (HashSet<object> set in new[] { held, pressed, released })
             set.Clear();
         (pendingScene, ActiveSceneName, MousePosition, PersistentDataPath) = (null, "", Vector3.zero, defaultDataPath);
         (Time.now, Time.deltaTime, Time.frameCount) = (0, 0, 0);
     }
 
-    private static void Latch<T>(HashSet<T> now, HashSet<T> next)
-    {
-        now.Clear();
-        now.UnionWith(next);
-        next.Clear();
-    }
-
-    internal static List<GameObject> Roots(bool withPrefabs = false) => objects.Where(g => g.transform.parentTransform is null && (withPrefabs || !g.prefab)).ToList();
+    internal static List<GameObject> Roots(bool withPrefabs = false) => objects.Where(g => g.transform.parent is null && (withPrefabs || !g.prefab)).ToList();
 
     /// <summary>The scene's T (GameObjects or components) in draw order: roots in order, each before its children.</summary>
     internal static List<T> SceneObjects<T>(bool includeInactive)
@@ -151,7 +144,7 @@ public static class EngineHost
     private static List<MonoBehaviour> Behaviours() => SceneObjects<MonoBehaviour>(true);
 
     /// <summary>Calls a parameterless method by name (private ones too); an exception is logged.</summary>
-    private static object Call(MonoBehaviour b, string name)
+    private static void Call(MonoBehaviour b, string name)
     {
         Type type = b.GetType();
         if (!methods.TryGetValue((type, name), out MethodInfo m))
@@ -160,8 +153,8 @@ public static class EngineHost
                 m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
             methods[(type, name)] = m;
         }
-        try { return m?.Invoke(b, null); }
-        catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
+        try { m?.Invoke(b, null); }
+        catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
     }
 
     private static void Guard(Action action)
@@ -193,48 +186,33 @@ public static class EngineHost
     {
         while (pendingDestroy.Count > 0)
         {
-            Object[] batch = pendingDestroy.ToArray();
+            GameObject[] batch = pendingDestroy.ToArray();
             pendingDestroy.Clear();
-            foreach (Object o in batch)
-                DestroyNow(o);
+            foreach (GameObject go in batch)
+                DestroyNow(go);
         }
     }
 
     /// <summary>Calls OnDestroy on the awoken behaviours (parents first), then marks everything destroyed and detaches it.</summary>
-    private static void DestroyNow(Object o)
+    private static void DestroyNow(GameObject go)
     {
-        if (!Object.Alive(o) || o is Transform)
+        if (!Object.Alive(go))
             return;
-        if (o is Component c)
-        {
-            Ended(c);
-            c.owner.components.Remove(c);
-            c.destroyed = true;
-            return;
-        }
-        GameObject go = (GameObject)o;
         List<GameObject> tree = new List<GameObject>();
         Collect(go, true, tree);
-        foreach (GameObject g in tree)
-            foreach (Component part in g.components.ToList())
-                Ended(part);
-        go.transform.parentTransform?.children.Remove(go.transform);
-        go.transform.parentTransform = null;
+        foreach (MonoBehaviour m in tree.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList())
+        {
+            coroutines.FindAll(r => r.owner == m).ForEach(r => r.done = true);
+            if (m.awoken)
+                Call(m, "OnDestroy");
+        }
+        go.transform.parent?.children.Remove(go.transform);
+        go.transform.parent = null;
         foreach (GameObject g in tree)
         {
             objects.Remove(g);
             g.destroyed = true;
             g.components.ForEach(part => part.destroyed = true);
-        }
-    }
-
-    private static void Ended(Component c)
-    {
-        if (c is MonoBehaviour m)
-        {
-            coroutines.FindAll(r => r.owner == m).ForEach(r => r.done = true);
-            if (m.awoken)
-                Call(m, "OnDestroy");
         }
     }
 
@@ -246,37 +224,18 @@ public static class EngineHost
             return null;
         }
         Coroutine c = new Coroutine { owner = owner, routine = routine };
-        c.stack.Push(routine);
         coroutines.Add(c);
         Step(c);
         return c;
     }
 
-    /// <summary>Runs the coroutine to its next yield; a yielded IEnumerator runs nested at once.</summary>
+    /// <summary>Runs the coroutine to its next yield; a WaitForSeconds sets when it resumes, anything else resumes it next frame.</summary>
     private static void Step(Coroutine c)
     {
-        while (c.stack.Count > 0)
-        {
-            IEnumerator top = c.stack.Peek();
-            bool more;
-            try { more = top.MoveNext(); }
-            catch (Exception e) { Debug.LogException(e); break; }
-            if (!more)
-            {
-                c.stack.Pop();
-                continue;
-            }
-            if (top.Current is IEnumerator nested)
-            {
-                c.stack.Push(nested);
-                continue;
-            }
-            c.wait = top.Current;
-            c.frame = Time.frameCount;
-            c.resumeAt = c.wait is WaitForSeconds w ? Time.now + w.seconds : 0;
-            return;
-        }
-        c.done = true;
+        try { c.done = !c.routine.MoveNext(); }
+        catch (Exception e) { Debug.LogException(e); c.done = true; }
+        c.frame = Time.frameCount;
+        c.resumeAt = !c.done && c.routine.Current is WaitForSeconds w ? Time.now + w.seconds : 0;
     }
 
     internal static void ParameterSet(Animator animator, string parameter, bool value, bool trigger)
@@ -306,20 +265,16 @@ public static class EngineHost
         Guard(scenes[name]);
     }
 
-    internal static T Clone<T>(T original, Transform parent) where T : Object
+    internal static T Clone<T>(T original) where T : Component
     {
-        GameObject source = original as GameObject ?? (original as Component)?.gameObject
-            ?? throw new ArgumentException("Instantiate needs a GameObject or a component");
+        GameObject source = original.gameObject;
         Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
         GameObject copy = CopyTree(source, map);
         copy.name = source.name + "(Clone)";
         foreach (KeyValuePair<object, object> pair in map.ToList())
             if (pair.Key is Component && !(pair.Key is Transform))
                 CopyFields(pair.Key, pair.Value, map);
-        if (parent != null)
-            copy.transform.SetParent(parent, false);
-        else
-            copy.transform.localPosition = source.transform.position;
+        copy.transform.localPosition = source.transform.position;
         AwakeTree(copy);
         return (T)map[original];
     }
@@ -343,7 +298,7 @@ public static class EngineHost
         foreach (Transform child in from.children)
         {
             Transform t = CopyTree(child.gameObject, map).transform;
-            t.parentTransform = to;
+            t.parent = to;
             to.children.Add(t);
         }
         return g;
@@ -352,13 +307,13 @@ public static class EngineHost
     /// <summary>Copies the public and [SerializeField] instance fields of every class of the object.</summary>
     private static void CopyFields(object from, object to, Dictionary<object, object> map)
     {
-        for (Type t = from.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+        for (Type t = from.GetType(); t != typeof(Object) && t != typeof(object); t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)))
+                if (f.IsPublic || f.IsDefined(typeof(SerializeField)))
                     f.SetValue(to, CopyValue(f.GetValue(from), map));
     }
 
-    /// <summary>Objects in the copied hierarchy map to their copies, others stay; events, arrays, lists and [Serializable] classes are copied; dictionaries shallowly.</summary>
+    /// <summary>Objects in the copied hierarchy map to their copies, others stay; events, lists and [Serializable] classes are copied.</summary>
     private static object CopyValue(object v, Dictionary<object, object> map)
     {
         if (v == null)
@@ -368,35 +323,19 @@ public static class EngineHost
         Type t = v.GetType();
         if (v is Object || t.IsValueType || v is string || v is Delegate)
             return v;
-        object n;
         if (v is UnityEventBase e)
-            n = map[v] = e.CopyWith(map);
-        else if (v is IList list)
+            return map[v] = e.CopyWith(map);
+        if (v is IList list)
         {
-            IList copy = v is Array ? Array.CreateInstance(t.GetElementType(), list.Count) : (IList)Activator.CreateInstance(t);
-            n = map[v] = copy;
-            for (int i = 0; i < list.Count; i++)
-                if (copy is Array)
-                    copy[i] = CopyValue(list[i], map);
-                else
-                    copy.Add(CopyValue(list[i], map));
+            IList copy = (IList)(map[v] = Activator.CreateInstance(t));
+            foreach (object item in list)
+                copy.Add(CopyValue(item, map));
+            return copy;
         }
-        else if (v is IDictionary d)
-        {
-            IDictionary copy = (IDictionary)Activator.CreateInstance(t);
-            foreach (DictionaryEntry entry in d)
-                copy.Add(entry.Key, entry.Value);
-            n = map[v] = copy;
-        }
-        else if (t.IsDefined(typeof(SerializableAttribute), false))
-        {
-            n = map[v] = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
-                ? Activator.CreateInstance(t, true)
-                : RuntimeHelpers.GetUninitializedObject(t);
-            CopyFields(v, n, map);
-        }
-        else
-            n = v;
+        if (!t.IsDefined(typeof(SerializableAttribute), false))
+            return v;
+        object n = map[v] = Activator.CreateInstance(t, true);
+        CopyFields(v, n, map);
         return n;
     }
 }

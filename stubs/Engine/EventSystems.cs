@@ -5,7 +5,7 @@ namespace UnityEngine.EventSystems;
 public class EventSystem
 {
     /// <summary>The current event system.</summary>
-    public static EventSystem current { get; set; } = new EventSystem();
+    public static EventSystem current { get; } = new EventSystem();
 }
 
 /// <summary>Data of a UI event.</summary>
@@ -27,9 +27,6 @@ public class PointerEventData : BaseEventData
     /// <summary>The object pressed, as hit.</summary>
     public GameObject rawPointerPress;
 
-    /// <summary>The object that handles the press.</summary>
-    public GameObject pointerPress;
-
     /// <summary>Makes the data.</summary>
     public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 }
@@ -41,18 +38,15 @@ public struct RaycastResult
     public GameObject gameObject { get; set; }
 }
 
-/// <summary>Marker of event handlers.</summary>
-public interface IEventSystemHandler { }
-
 /// <summary>Handles a pointer press.</summary>
-public interface IPointerDownHandler : IEventSystemHandler
+public interface IPointerDownHandler
 {
     /// <summary>Called on a press.</summary>
     void OnPointerDown(PointerEventData eventData);
 }
 
 /// <summary>Handles a drop.</summary>
-public interface IDropHandler : IEventSystemHandler
+public interface IDropHandler
 {
     /// <summary>Called on a drop.</summary>
     void OnDrop(PointerEventData eventData);

@@ -14,13 +14,9 @@ public delegate void UnityAction<T0>(T0 arg0);
 public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 /// <summary>Listener list shared by the event classes.</summary>
-[Serializable]
 public abstract class UnityEventBase
 {
     internal readonly List<Delegate> calls = new List<Delegate>();
-
-    /// <summary>Removes every listener.</summary>
-    public void RemoveAllListeners() => this.calls.Clear();
 
     /// <summary>A new event of the same type with the same listeners; a listener on an object of the map is bound to its copy.</summary>
     internal UnityEventBase CopyWith(IDictionary<object, object> map)
@@ -33,14 +29,10 @@ public abstract class UnityEventBase
 }
 
 /// <summary>An event without argument.</summary>
-[Serializable]
 public class UnityEvent : UnityEventBase
 {
     /// <summary>Adds a listener.</summary>
     public void AddListener(UnityAction call) => this.calls.Add(call);
-
-    /// <summary>Removes a listener.</summary>
-    public void RemoveListener(UnityAction call) => this.calls.Remove(call);
 
     /// <summary>Calls the listeners in the order they were added.</summary>
     public void Invoke()
@@ -51,14 +43,10 @@ public class UnityEvent : UnityEventBase
 }
 
 /// <summary>An event with one argument.</summary>
-[Serializable]
 public class UnityEvent<T0> : UnityEventBase
 {
     /// <summary>Adds a listener.</summary>
     public void AddListener(UnityAction<T0> call) => this.calls.Add(call);
-
-    /// <summary>Removes a listener.</summary>
-    public void RemoveListener(UnityAction<T0> call) => this.calls.Remove(call);
 
     /// <summary>Calls the listeners in the order they were added.</summary>
     public void Invoke(T0 arg0)
@@ -69,14 +57,10 @@ public class UnityEvent<T0> : UnityEventBase
 }
 
 /// <summary>An event with two arguments.</summary>
-[Serializable]
 public class UnityEvent<T0, T1> : UnityEventBase
 {
     /// <summary>Adds a listener.</summary>
     public void AddListener(UnityAction<T0, T1> call) => this.calls.Add(call);
-
-    /// <summary>Removes a listener.</summary>
-    public void RemoveListener(UnityAction<T0, T1> call) => this.calls.Remove(call);
 
     /// <summary>Calls the listeners in the order they were added.</summary>
     public void Invoke(T0 arg0, T1 arg1)

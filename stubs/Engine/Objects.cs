@@ -10,10 +10,9 @@ namespace UnityEngine;
 public class Object
 {
     internal bool destroyed;
-    private string objectName;
 
     /// <summary>The object's name.</summary>
-    public virtual string name { get => this.objectName; set => this.objectName = value; }
+    public virtual string name { get; set; }
 
     internal static bool Alive(Object o) => !(o is null) && !o.destroyed;
 
@@ -32,32 +31,21 @@ public class Object
     /// <summary>Reference hash.</summary>
     public override int GetHashCode() => base.GetHashCode();
 
-    /// <summary>Copies the hierarchy of a GameObject (or of a component's GameObject) and returns the original's copy.</summary>
-    public static T Instantiate<T>(T original) where T : Object => EngineHost.Clone(original, null);
+    /// <summary>Copies the hierarchy of a component's GameObject and returns the component's copy.</summary>
+    public static T Instantiate<T>(T original) where T : Component => EngineHost.Clone(original);
 
-    /// <summary>Instantiate, then parents the copy under parent (local pose kept).</summary>
-    public static T Instantiate<T>(T original, Transform parent) where T : Object => EngineHost.Clone(original, parent);
-
-    /// <summary>Destroys a GameObject (with its children) or a component at the end of the frame, calling OnDestroy.</summary>
-    public static void Destroy(Object obj)
+    /// <summary>Destroys a GameObject (with its children) at the end of the frame, calling OnDestroy.</summary>
+    public static void Destroy(GameObject obj)
     {
         if (Alive(obj))
             EngineHost.pendingDestroy.Add(obj);
     }
 
     /// <summary>Keeps the target's root object across scene loads.</summary>
-    public static void DontDestroyOnLoad(Object target)
-    {
-        GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-        if (go != null)
-            go.transform.root.gameObject.keepOnLoad = true;
-    }
+    public static void DontDestroyOnLoad(GameObject target) => target.transform.root.gameObject.keepOnLoad = true;
 
     /// <summary>The first T on an active scene object, or null.</summary>
     public static T FindObjectOfType<T>() where T : Object => EngineHost.SceneObjects<T>(false).FirstOrDefault();
-
-    /// <summary>All T on scene objects (active ones unless includeInactive), in draw order.</summary>
-    public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object => EngineHost.SceneObjects<T>(includeInactive).ToArray();
 }
 
 /// <summary>A scene object: name, tag, active flag, components, and a RectTransform.</summary>
@@ -67,7 +55,7 @@ public class GameObject : Object
     internal bool activeFlag = true, prefab, keepOnLoad;
 
     /// <summary>Makes an active root object with a RectTransform.</summary>
-    public GameObject(string name = "New Game Object")
+    public GameObject(string name)
     {
         this.name = name;
         this.Attach(new RectTransform());
@@ -94,39 +82,13 @@ public class GameObject : Object
             EngineHost.AwakeTree(this);
     }
 
-    /// <summary>True when the tag is t.</summary>
-    public bool CompareTag(string t) => this.tag == t;
-
     /// <summary>The first component that is a T (class or interface), or null.</summary>
     public T GetComponent<T>() => this.components.OfType<T>().FirstOrDefault();
 
-    /// <summary>The first component of the type, or null.</summary>
-    public Component GetComponent(Type type) => this.components.FirstOrDefault(type.IsInstanceOfType);
-
-    /// <summary>All components that are T.</summary>
-    public T[] GetComponents<T>() => this.components.OfType<T>().ToArray();
-
-    /// <summary>The first T here or below, depth first.</summary>
-    public T GetComponentInChildren<T>(bool includeInactive = false) => this.GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-
-    /// <summary>All T here and below, depth first.</summary>
-    public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+    /// <summary>Adds a component; Awake runs if the object is active.</summary>
+    public T AddComponent<T>() where T : Component
     {
-        List<T> list = new List<T>();
-        EngineHost.Collect(this, includeInactive, list);
-        return list.ToArray();
-    }
-
-    /// <summary>Adds a component (first the missing ones its RequireComponent names); Awake runs if the object is active.</summary>
-    public T AddComponent<T>() where T : Component => (T)this.AddComponent(typeof(T));
-
-    /// <summary>See AddComponent&lt;T&gt;.</summary>
-    public Component AddComponent(Type type)
-    {
-        foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-            if (this.GetComponent(r.type) is null)
-                this.AddComponent(r.type);
-        Component c = (Component)Activator.CreateInstance(type, true);
+        T c = (T)Activator.CreateInstance(typeof(T), true);
         this.Attach(c);
         if (c is MonoBehaviour m)
             EngineHost.Awake(m);
@@ -138,9 +100,6 @@ public class GameObject : Object
         c.owner = this;
         this.components.Add(c);
     }
-
-    /// <summary>The first active scene object with that name, or null.</summary>
-    public static GameObject Find(string name) => EngineHost.SceneObjects<GameObject>(false).FirstOrDefault(g => g.name == name);
 }
 
 /// <summary>A part of a GameObject.</summary>
@@ -158,28 +117,20 @@ public class Component : Object
     public override string name { get => this.owner?.name; set => this.owner.name = value; }
 
     /// <summary>The object's tag.</summary>
-    public string tag { get => this.owner.tag; set => this.owner.tag = value; }
+    public string tag => this.owner.tag;
 
     /// <summary>True when the object's tag is t.</summary>
-    public bool CompareTag(string t) => this.owner.CompareTag(t);
+    public bool CompareTag(string t) => this.owner.tag == t;
 
     /// <summary>See GameObject.GetComponent.</summary>
     public T GetComponent<T>() => this.owner.GetComponent<T>();
-
-    /// <summary>See GameObject.GetComponentInChildren.</summary>
-    public T GetComponentInChildren<T>(bool includeInactive = false) => this.owner.GetComponentInChildren<T>(includeInactive);
 }
 
-/// <summary>A component that can be disabled.</summary>
+/// <summary>A component that gets Start and Update while its object is alive and active.</summary>
 public class Behaviour : Component
 {
-    [SerializeField] private bool m_Enabled = true;
-
-    /// <summary>Only enabled behaviours get Start and Update.</summary>
-    public bool enabled { get => this.m_Enabled; set => this.m_Enabled = value; }
-
-    /// <summary>Enabled, on an object active in the hierarchy.</summary>
-    public bool isActiveAndEnabled => this.m_Enabled && this.owner != null && this.owner.activeInHierarchy;
+    /// <summary>On a live object active in the hierarchy.</summary>
+    public bool isActiveAndEnabled => this.owner != null && this.owner.activeInHierarchy;
 }
 
 /// <summary>Base of scripts: Awake, Start, Update and OnDestroy are found by name; coroutines.</summary>
@@ -189,25 +140,11 @@ public class MonoBehaviour : Behaviour
 
     /// <summary>Runs the routine to its first yield now, then resumes it each frame once its wait is over.</summary>
     public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
-
-    /// <summary>Stops a coroutine.</summary>
-    public void StopCoroutine(Coroutine routine)
-    {
-        if (routine != null)
-            routine.done = true;
-    }
-
-    /// <summary>Stops the coroutines started with that enumerator.</summary>
-    public void StopCoroutine(IEnumerator routine) => EngineHost.coroutines.FindAll(c => c.owner == this && c.routine == routine).ForEach(c => c.done = true);
-
-    /// <summary>Stops this behaviour's coroutines.</summary>
-    public void StopAllCoroutines() => EngineHost.coroutines.FindAll(c => c.owner == this).ForEach(c => c.done = true);
 }
 
 /// <summary>Pose and place in the hierarchy; world = parent world + local (no scale or rotation math).</summary>
 public class Transform : Component
 {
-    internal Transform parentTransform;
     internal readonly List<Transform> children = new List<Transform>();
 
     /// <summary>Position relative to the parent.</summary>
@@ -222,15 +159,15 @@ public class Transform : Component
     /// <summary>World position.</summary>
     public Vector3 position
     {
-        get => this.parentTransform is null ? this.localPosition : this.parentTransform.position + this.localPosition;
-        set => this.localPosition = this.parentTransform is null ? value : value - this.parentTransform.position;
+        get => this.parent is null ? this.localPosition : this.parent.position + this.localPosition;
+        set => this.localPosition = this.parent is null ? value : value - this.parent.position;
     }
 
-    /// <summary>The parent (null for a root); setting it keeps the world position.</summary>
-    public Transform parent { get => this.parentTransform; set => this.SetParent(value); }
+    /// <summary>The parent (null for a root).</summary>
+    public Transform parent { get; internal set; }
 
     /// <summary>The topmost ancestor.</summary>
-    public Transform root => this.parentTransform is null ? this : this.parentTransform.root;
+    public Transform root => this.parent is null ? this : this.parent.root;
 
     /// <summary>Number of children.</summary>
     public int childCount => this.children.Count;
@@ -238,28 +175,22 @@ public class Transform : Component
     /// <summary>The child at that sibling index.</summary>
     public Transform GetChild(int index) => this.children[index];
 
-    /// <summary>Sets the parent, keeping the world position.</summary>
-    public void SetParent(Transform parent) => this.SetParent(parent, true);
-
     /// <summary>Makes this the parent's last child; worldPositionStays keeps the world position, else the local one.</summary>
-    public void SetParent(Transform parent, bool worldPositionStays)
+    public void SetParent(Transform parent, bool worldPositionStays = true)
     {
         Vector3 world = this.position;
-        this.parentTransform?.children.Remove(this);
-        this.parentTransform = parent;
+        this.parent?.children.Remove(this);
+        this.parent = parent;
         parent?.children.Add(this);
         if (worldPositionStays)
             this.position = world;
         EngineHost.AwakeTree(this.gameObject);
     }
 
-    /// <summary>Index among the parent's children (or among the roots).</summary>
-    public int GetSiblingIndex() => this.parentTransform is null ? EngineHost.Roots().IndexOf(this.gameObject) : this.parentTransform.children.IndexOf(this);
-
     /// <summary>Moves to that index among the parent's children (roots keep their order).</summary>
     public void SetSiblingIndex(int index)
     {
-        List<Transform> siblings = this.parentTransform?.children;
+        List<Transform> siblings = this.parent?.children;
         if (siblings != null && siblings.Remove(this))
             siblings.Insert(Math.Clamp(index, 0, siblings.Count), this);
     }
@@ -301,12 +232,10 @@ public sealed class HeaderAttribute : Attribute
     public HeaderAttribute(string header) { }
 }
 
-/// <summary>AddComponent of the class first adds a component of this type when missing.</summary>
+/// <summary>Names a component the class needs (callers name RectTransform, which every object has: nothing to add).</summary>
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 public sealed class RequireComponent : Attribute
 {
-    internal readonly Type type;
-
     /// <summary>Makes the attribute.</summary>
-    public RequireComponent(Type type) { this.type = type; }
+    public RequireComponent(Type type) { }
 }

@@ -117,31 +117,14 @@ public class InputField : Selectable
     /// <summary>Raised with the text when editing ends.</summary>
     public UnityEvent<string> onEndEdit = new UnityEvent<string>();
 
-    /// <summary>Raised with the text when it changes.</summary>
-    public UnityEvent<string> onValueChanged = new UnityEvent<string>();
+    /// <summary>The text (null becomes empty).</summary>
+    public string text { get => this.m_Text; set => this.m_Text = value ?? string.Empty; }
 
-    /// <summary>The text; a change raises onValueChanged.</summary>
-    public string text
-    {
-        get => this.m_Text;
-        set
-        {
-            string v = value ?? string.Empty;
-            if (v == this.m_Text)
-                return;
-            this.m_Text = v;
-            this.onValueChanged.Invoke(v);
-        }
-    }
+    /// <summary>Gives the field the focus (no focus here: nothing to do).</summary>
+    public void Select() { }
 
-    /// <summary>True after Select or ActivateInputField.</summary>
-    public bool isFocused { get; private set; }
-
-    /// <summary>Gives the field the focus.</summary>
-    public void Select() => this.isFocused = true;
-
-    /// <summary>Starts editing (focus).</summary>
-    public void ActivateInputField() => this.isFocused = true;
+    /// <summary>Starts editing (no focus here: nothing to do).</summary>
+    public void ActivateInputField() { }
 }
 
 /// <summary>A choice among text options.</summary>
@@ -153,9 +136,6 @@ public class Dropdown : Selectable
     {
         /// <summary>The option's text.</summary>
         public string text;
-
-        /// <summary>Makes an empty option.</summary>
-        public OptionData() { }
 
         /// <summary>Makes an option with a text.</summary>
         public OptionData(string text) { this.text = text; }
@@ -189,9 +169,6 @@ public class Dropdown : Selectable
         this.options.Clear();
         this.m_Value = 0;
     }
-
-    /// <summary>Adds an option per text.</summary>
-    public void AddOptions(List<string> texts) => this.options.AddRange(texts.Select(t => new OptionData(t)));
 
     /// <summary>Nothing to redraw here: the shown text is options[value].text.</summary>
     public void RefreshShownValue() { }

@@ -75,7 +75,7 @@ public struct Color
 
     /// <summary>Named colours.</summary>
     public static readonly Color white = new Color(1, 1, 1), black = new Color(0, 0, 0), red = new Color(1, 0, 0),
-        green = new Color(0, 1, 0), gray = new Color(0.5f, 0.5f, 0.5f), clear = new Color(0, 0, 0, 0);
+        green = new Color(0, 1, 0), gray = new Color(0.5f, 0.5f, 0.5f);
 }
 
 /// <summary>An image asset (a plain named object here).</summary>
@@ -85,12 +85,6 @@ public class Sprite : Object { }
 public class Animator : Behaviour
 {
     private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-
-    /// <summary>The bools set so far (for display).</summary>
-    public IReadOnlyDictionary<string, bool> Bools => this.bools;
-
-    /// <summary>The last trigger set and not reset (for display), or null.</summary>
-    public string LastTrigger { get; private set; }
 
     /// <summary>The bool's value (false when never set).</summary>
     public bool GetBool(string name) => this.bools.TryGetValue(name, out bool v) && v;
@@ -104,19 +98,8 @@ public class Animator : Behaviour
             EngineHost.ParameterSet(this, name, value, false);
     }
 
-    /// <summary>Sets a trigger and starts its clip events.</summary>
-    public void SetTrigger(string name)
-    {
-        this.LastTrigger = name;
-        EngineHost.ParameterSet(this, name, true, true);
-    }
-
-    /// <summary>Clears a trigger.</summary>
-    public void ResetTrigger(string name)
-    {
-        if (this.LastTrigger == name)
-            this.LastTrigger = null;
-    }
+    /// <summary>Sets a trigger: starts its clip events.</summary>
+    public void SetTrigger(string name) => EngineHost.ParameterSet(this, name, true, true);
 }
 
 /// <summary>The camera; screen and world points are the same here.</summary>
@@ -137,7 +120,7 @@ public class Canvas : Behaviour
 }
 
 /// <summary>Keys the host can press.</summary>
-public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, KeypadEnter = 271 }
+public enum KeyCode { Escape = 27 }
 
 /// <summary>Mouse and keys as the host sets them (EngineHost.MousePosition, SetMouseButton, PressKey).</summary>
 public static class Input
@@ -145,29 +128,17 @@ public static class Input
     /// <summary>The mouse position.</summary>
     public static Vector3 mousePosition => EngineHost.MousePosition;
 
-    /// <summary>True while the button is held.</summary>
-    public static bool GetMouseButton(int button) => EngineHost.held.Contains(button);
-
-    /// <summary>True in the frame after the button went down.</summary>
-    public static bool GetMouseButtonDown(int button) => EngineHost.pressed.Contains(button);
-
     /// <summary>True in the frame after the button went up.</summary>
     public static bool GetMouseButtonUp(int button) => EngineHost.released.Contains(button);
 
     /// <summary>True in the frame after the key was pressed.</summary>
     public static bool GetKeyDown(KeyCode key) => EngineHost.pressed.Contains(key);
-
-    /// <summary>Same as GetKeyDown (a press lasts one frame).</summary>
-    public static bool GetKey(KeyCode key) => EngineHost.pressed.Contains(key);
 }
 
 /// <summary>Game time, advanced by EngineHost.Frame.</summary>
 public static class Time
 {
     internal static double now;
-
-    /// <summary>Seconds of game time since the start (or Reset).</summary>
-    public static float time => (float)now;
 
     /// <summary>The current frame's duration.</summary>
     public static float deltaTime { get; internal set; }
@@ -185,13 +156,11 @@ public sealed class WaitForSeconds
     public WaitForSeconds(float seconds) { this.seconds = seconds; }
 }
 
-/// <summary>A running coroutine; yielding it waits until it ends.</summary>
+/// <summary>A running coroutine.</summary>
 public sealed class Coroutine
 {
     internal MonoBehaviour owner;
     internal IEnumerator routine;
-    internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-    internal object wait;
     internal int frame;
     internal double resumeAt;
     internal bool done;
@@ -200,16 +169,13 @@ public sealed class Coroutine
 }
 
 /// <summary>Kinds of log messages.</summary>
-public enum LogType { Error, Assert, Warning, Log, Exception }
+public enum LogType { Log }
 
 /// <summary>Logging to the console.</summary>
 public static class Debug
 {
     /// <summary>Writes a line to standard output.</summary>
     public static void Log(object message) => Console.WriteLine(message);
-
-    /// <summary>Writes "Warning: message" to standard output.</summary>
-    public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
 
     /// <summary>Writes "Error: message" to standard error.</summary>
     public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
@@ -234,4 +200,4 @@ public static class SystemInfo
 }
 
 /// <summary>Font styles of a Text.</summary>
-public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+public enum FontStyle { Normal, Italic }

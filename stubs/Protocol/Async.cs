@@ -39,7 +39,7 @@ namespace com.zenmerix.async
     public class GameList
     {
         /// <summary>Games waiting for players.</summary>
-        public List<GameDetails> games = new List<GameDetails>();
+        public List<GameDetails> games;
     }
 
     /// <summary>One player's view of one of their games.</summary>
@@ -48,7 +48,7 @@ namespace com.zenmerix.async
         /// <summary>PLAYING while this player is in the started game, IN_PROGRESS once they left it.</summary>
         public GameStatus status;
         /// <summary>Turn order, whose turn it is first.</summary>
-        public List<int> next_player_ids = new List<int>();
+        public List<int> next_player_ids;
         /// <summary>Invitation answers (invitation games only).</summary>
         public Invitation invitation;
         /// <summary>Last committed game state, JSON with type names (null before the first commit).</summary>
@@ -67,7 +67,7 @@ namespace com.zenmerix.async
         /// <summary>Game-local id of the inviter.</summary>
         public int invited_by;
         /// <summary>Players who accepted (the inviter included).</summary>
-        public List<Confirmation> confirmation = new List<Confirmation>();
+        public List<Confirmation> confirmation;
     }
 
     /// <summary>One acceptance.</summary>
@@ -81,7 +81,7 @@ namespace com.zenmerix.async
     public class PlayerList
     {
         /// <summary>The players.</summary>
-        public List<Player> player = new List<Player>();
+        public List<Player> player;
     }
 
     /// <summary>A game-local id and its score.</summary>
@@ -106,7 +106,7 @@ namespace com.zenmerix.async
     public class AsyncConnectionErrorRequest
     {
         /// <summary>Why sign-in failed.</summary>
-        public enum ErrorCode { wrong_password, bad_login, already_connected }
+        public enum ErrorCode { wrong_password, already_connected }
 
         /// <summary>Why.</summary>
         public ErrorCode code;
@@ -181,8 +181,6 @@ namespace com.zenmerix.async
         /// <summary>Why joining was refused.</summary>
         public enum JoinError { game_not_found, game_full, wrong_password, karma_too_low, rankscore_too_low }
 
-        /// <summary>The game.</summary>
-        public int game_id;
         /// <summary>Why.</summary>
         public JoinError cause;
     }
@@ -225,8 +223,8 @@ namespace com.zenmerix.async
     {
         /// <summary>The game.</summary>
         public int game_id;
-        /// <summary>Who.</summary>
-        public Player player;
+        /// <summary>Game-local id.</summary>
+        public int player_id;
     }
 
     /// <summary>A player is out of a game (timed out, forfeit, quit).</summary>
@@ -237,12 +235,12 @@ namespace com.zenmerix.async
 
         /// <summary>The game.</summary>
         public int game_id;
-        /// <summary>Who.</summary>
-        public Player player;
+        /// <summary>Game-local id.</summary>
+        public int player_id;
         /// <summary>How.</summary>
         public PlayerStatus status;
         /// <summary>Turn order without that player.</summary>
-        public List<int> next_player_ids = new List<int>();
+        public List<int> next_player_ids;
     }
 
     /// <summary>The game was aborted (fewer than two players left).</summary>
@@ -252,20 +250,11 @@ namespace com.zenmerix.async
         public int game_id;
     }
 
-    /// <summary>The game is over.</summary>
+    /// <summary>The game is over and its outcome final.</summary>
     public class GameOverRequest
     {
         /// <summary>The game.</summary>
         public int game_id;
-    }
-
-    /// <summary>The game's result.</summary>
-    public class GameOutcomeRequest
-    {
-        /// <summary>The game.</summary>
-        public int game_id;
-        /// <summary>Players best first, with scores.</summary>
-        public List<PlayerScore> ranking = new List<PlayerScore>();
     }
 
     /// <summary>A chat line in a game.</summary>

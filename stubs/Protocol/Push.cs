@@ -5,6 +5,6 @@ namespace com.zenmerix.game.push
     public class Devices
     {
         /// <summary>Kind of device signing in.</summary>
-        public enum Type { Iphone, Android }
+        public enum Type { Iphone }
     }
 }

@@ -24,7 +24,7 @@ namespace GameServerStandIn
         {
             public int Id;
             public string Login, Password;
-            public int Karma = 50, RankScore = 1000, Played, Won;
+            public int Played, Won;
             public List<int> Buddies = new List<int>(), Ignores = new List<int>();
             public Client Client;
             public bool InLobby;
@@ -56,6 +56,9 @@ namespace GameServerStandIn
             public DateTime TurnStart;
         }
 
+        // Every account's karma and rank score (they never change here).
+        private const int Karma = 50, RankScore = 1000;
+
         private readonly object _gate = new object();
         private readonly List<Account> _accounts = new List<Account>();
         private readonly List<Client> _clients = new List<Client>();
@@ -73,9 +76,6 @@ namespace GameServerStandIn
 
         /// <summary>The listening port (after Start).</summary>
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
-
-        /// <summary>Receives one line per request and notice when set.</summary>
-        public Action<string> Log { get; set; }
 
         /// <summary>Starts listening and the turn timer.</summary>
         public void Start()
@@ -134,12 +134,11 @@ namespace GameServerStandIn
                     {
                         try
                         {
-                            Log?.Invoke("<- " + (client.Account?.Login ?? "?") + " " + line);
                             Handle(client, Wire.Parse(line));
                         }
                         catch (Exception e)
                         {
-                            Log?.Invoke("bad request: " + e.Message);
+                            Console.WriteLine("GameServer: bad request: " + e.Message);
                         }
                     }
                 }
@@ -175,11 +174,9 @@ namespace GameServerStandIn
 
         private void Send(Client client, string type, object data)
         {
-            string line = Wire.Line(type, data);
-            Log?.Invoke("-> " + (client.Account?.Login ?? "?") + " " + line);
             try
             {
-                client.Writer.WriteLine(line);
+                client.Writer.WriteLine(Wire.Line(type, data));
             }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException)
             {
@@ -215,6 +212,11 @@ namespace GameServerStandIn
             Account target = _accounts.Find(x => x.Id == ((int?)d["w_w_w_id"] ?? -1));
             Game g = _games.Find(x => x.Id == ((int?)d["game_id"] ?? -1));
             Member m = g?.Members.Find(x => x.Account == a);
+            if (m == null && d["game_id"] != null && type != "JoinGame")
+            {
+                // Requests about a game, other than joining it, come from its players only.
+                return;
+            }
             switch (type)
             {
                 case "EnterLobby":
@@ -245,31 +247,22 @@ namespace GameServerStandIn
                     }
                     break;
                 case "RemoveBuddy":
-                    a.Buddies.Remove(target?.Id ?? -1);
-                    break;
                 case "RemoveFromIgnore":
-                    a.Ignores.Remove(target?.Id ?? -1);
+                    (type == "RemoveBuddy" ? a.Buddies : a.Ignores).Remove(target?.Id ?? -1);
                     break;
                 case "PlayerInfo":
                     if (target != null)
                     {
                         Send(a, "LobbyPlayerInfo", new LobbyPlayerInfoRequest
                         {
-                            player = PlayerOf(target), karma = target.Karma, rankscore = target.RankScore,
+                            player = PlayerOf(target), karma = Karma, rankscore = RankScore,
                             games_played = target.Played, games_won = target.Won,
                         });
                     }
                     break;
                 case "WhatsNew":
-                    if (d["game_id"] == null)
-                    {
-                        Send(a, "LobbyGameList", OpenGames(a));
-                        Send(a, "GameStatusReportAll", Reports(a));
-                    }
-                    else if (m != null)
-                    {
-                        Send(a, "GameStatusReport", Report(g, m));
-                    }
+                    Send(a, "LobbyGameList", OpenGames(a));
+                    Send(a, "GameStatusReportAll", Reports(a));
                     break;
                 case "CreateOnlineGame":
                     CreateOnlineGame(a, d["configuration"].ToObject<GameConfiguration>(Wire.Serializer), (string)d["password"]);
@@ -278,18 +271,21 @@ namespace GameServerStandIn
                     CreateInvitationGame(a, d["configuration"].ToObject<GameConfiguration>(Wire.Serializer), d["w_w_w_ids"].ToObject<List<int>>());
                     break;
                 case "JoinGame":
-                    Join(a, g, (string)d["password"] ?? string.Empty);
+                    if (m == null)
+                    {
+                        Join(a, g, (string)d["password"] ?? string.Empty);
+                    }
                     break;
                 case "LeaveWaitingGame":
-                    if (g?.Status == GameStatus.WAITING_PLAYERS && m != null)
+                    if (g.Status == GameStatus.WAITING_PLAYERS)
                     {
                         LeaveWaitingGame(g, m);
                     }
-                    else if (g?.Status == GameStatus.WAITING_INVITES_CONFIRMATION)
+                    else if (g.Status == GameStatus.WAITING_INVITES_CONFIRMATION)
                     {
                         Answer(g, m, false);
                     }
-                    else if (m != null)
+                    else
                     {
                         SetPresent(g, m, false);
                     }
@@ -300,64 +296,44 @@ namespace GameServerStandIn
                     break;
                 case "ResumeSyncGame":
                 case "SwitchedToGame":
-                    if (m != null && g.Status == GameStatus.PLAYING && m.Out == null && !m.Present)
+                    if (SetPresent(g, m, true) && type == "ResumeSyncGame")
                     {
-                        SetPresent(g, m, true);
-                        if (type == "ResumeSyncGame")
-                        {
-                            ToOthers(g, a, "PlayerJoinedGame", new PlayerJoinedGameRequest { game_id = g.Id, player = PlayerOf(g, m) });
-                        }
+                        ToOthers(g, a, "PlayerJoinedGame", new PlayerJoinedGameRequest { game_id = g.Id, player_id = m.Id });
                     }
                     break;
                 case "LeaveGame":
-                    if (m != null)
-                    {
-                        SetPresent(g, m, false);
-                    }
+                    SetPresent(g, m, false);
                     break;
                 case "MultiCastData":
-                    if (m != null)
-                    {
-                        List<int> to = d["to"].ToObject<List<int>>();
-                        GameDataRequest data = new GameDataRequest { game_id = g.Id, from = m.Id, data = (string)d["data"] };
-                        g.Members.FindAll(x => to.Contains(x.Id)).ForEach(x => Send(x.Account, "GameData", data));
-                    }
+                    List<int> to = d["to"].ToObject<List<int>>();
+                    GameDataRequest data = new GameDataRequest { game_id = g.Id, from = m.Id, data = (string)d["data"] };
+                    g.Members.FindAll(x => to.Contains(x.Id)).ForEach(x => Send(x.Account, "GameData", data));
                     break;
                 case "Commit":
-                    if (m != null && g.Status == GameStatus.PLAYING)
+                    if (g.Status == GameStatus.PLAYING)
                     {
-                        Commit(g, (string)d["state"], d["next_player_ids"]?.ToObject<List<int>>());
+                        Commit(g, (string)d["state"], d["next_player_ids"].ToObject<List<int>>());
                     }
                     break;
                 case "GameOver":
-                    if (m != null && g.Status == GameStatus.PLAYING)
+                    if (g.Status == GameStatus.PLAYING)
                     {
                         GameOver(g, (string)d["state"], d["ranking"].ToObject<List<PlayerScore>>());
                     }
                     break;
                 case "GameOutcomeConfirmation":
                 case "GameAbortedConfirmation":
-                    if (m != null)
+                    m.Confirmed = true;
+                    if (g.Members.All(x => x.Confirmed || x.Out != null))
                     {
-                        m.Confirmed = true;
-                        if (g.Members.All(x => x.Confirmed || x.Out != null))
-                        {
-                            _games.Remove(g);
-                        }
+                        _games.Remove(g);
                     }
                     break;
                 case "Forfeit":
-                case "Quit":
-                    if (m != null)
-                    {
-                        PlayerOut(g, m, type == "Forfeit" ? Out.forfeit : Out.quit);
-                    }
+                    PlayerOut(g, m, Out.forfeit);
                     break;
                 case "Chat":
-                    if (m != null)
-                    {
-                        Chat(g, a, (string)d["text"]);
-                    }
+                    Chat(g, a, (string)d["text"]);
                     break;
             }
         }
@@ -365,11 +341,6 @@ namespace GameServerStandIn
         // The first sign-in of a login makes the account with that password.
         private void SignIn(Client client, string login, string password)
         {
-            if (string.IsNullOrEmpty(login))
-            {
-                Send(client, "AsyncConnectionError", new AsyncConnectionErrorRequest { code = AsyncConnectionErrorRequest.ErrorCode.bad_login });
-                return;
-            }
             Account account = _accounts.Find(x => x.Login == login);
             if (account == null)
             {
@@ -410,26 +381,22 @@ namespace GameServerStandIn
 
         private void Join(Account a, Game g, string password)
         {
-            if (g != null && g.Members.Exists(x => x.Account == a))
-            {
-                return;
-            }
             LobbyJoinDeniedRequest.JoinError? cause =
                 g == null ? LobbyJoinDeniedRequest.JoinError.game_not_found
-                : g.Status != GameStatus.WAITING_PLAYERS || g.Members.Count >= Size(g) ? LobbyJoinDeniedRequest.JoinError.game_full
+                : g.Status != GameStatus.WAITING_PLAYERS || g.Members.Count >= g.Conf.max_players ? LobbyJoinDeniedRequest.JoinError.game_full
                 : g.Conf.@private && password != g.Password ? LobbyJoinDeniedRequest.JoinError.wrong_password
-                : a.Karma < g.Conf.min_karma ? LobbyJoinDeniedRequest.JoinError.karma_too_low
-                : a.RankScore < g.Conf.min_rankscore ? LobbyJoinDeniedRequest.JoinError.rankscore_too_low
+                : Karma < g.Conf.min_karma ? LobbyJoinDeniedRequest.JoinError.karma_too_low
+                : RankScore < g.Conf.min_rankscore ? LobbyJoinDeniedRequest.JoinError.rankscore_too_low
                 : (LobbyJoinDeniedRequest.JoinError?)null;
             if (cause != null)
             {
-                Send(a, "LobbyJoinDenied", new LobbyJoinDeniedRequest { game_id = g?.Id ?? 0, cause = cause.Value });
+                Send(a, "LobbyJoinDenied", new LobbyJoinDeniedRequest { cause = cause.Value });
                 return;
             }
             g.Members.Add(new Member { Account = a, Id = g.Members.Count + 1 });
             LobbyNewPlayerRequest notice = new LobbyNewPlayerRequest { joining_player = a.Id, game = Details(g) };
             g.Members.ForEach(x => Send(x.Account, "LobbyNewPlayer", notice));
-            if (g.Members.Count == Size(g))
+            if (g.Members.Count == g.Conf.max_players)
             {
                 StartGame(g);
             }
@@ -497,7 +464,7 @@ namespace GameServerStandIn
         // One refusal cancels the game; when all accepted it starts.
         private void Answer(Game g, Member m, bool accept)
         {
-            if (g?.Status != GameStatus.WAITING_INVITES_CONFIRMATION || m == null || m.Accepted)
+            if (g.Status != GameStatus.WAITING_INVITES_CONFIRMATION || m.Accepted)
             {
                 return;
             }
@@ -522,11 +489,6 @@ namespace GameServerStandIn
             Game g = new Game { Id = ++_lastGameId, Conf = conf, Status = status };
             _games.Add(g);
             return g;
-        }
-
-        private static int Size(Game g)
-        {
-            return Math.Max(2, Math.Max(g.Conf.min_players, g.Conf.max_players));
         }
 
         // Turn order from first_player; players who are connected are present.
@@ -557,9 +519,9 @@ namespace GameServerStandIn
 
         private void Commit(Game g, string state, List<int> next)
         {
-            g.State = state ?? g.State;
-            next = next?.FindAll(id => g.Members.Exists(x => x.Id == id && x.Out == null));
-            if (next != null && next.Count > 0)
+            g.State = state;
+            next = next.FindAll(id => g.Members.Exists(x => x.Id == id && x.Out == null));
+            if (next.Count > 0)
             {
                 if (g.Next.FirstOrDefault() != next[0])
                 {
@@ -572,8 +534,8 @@ namespace GameServerStandIn
         private void GameOver(Game g, string state, List<PlayerScore> ranking)
         {
             g.Status = GameStatus.FINISHED;
-            g.State = state ?? g.State;
-            int best = ranking.Count > 0 ? ranking.Max(r => r.score) : 0;
+            g.State = state;
+            int best = ranking.Max(r => r.score);
             foreach (Member x in g.Members.FindAll(x => x.Out == null))
             {
                 x.Account.Played++;
@@ -582,7 +544,6 @@ namespace GameServerStandIn
                     x.Account.Won++;
                 }
                 Send(x.Account, "GameOver", new GameOverRequest { game_id = g.Id });
-                Send(x.Account, "GameOutcome", new GameOutcomeRequest { game_id = g.Id, ranking = ranking });
             }
         }
 
@@ -600,7 +561,7 @@ namespace GameServerStandIn
                 g.TurnStart = DateTime.UtcNow;
             }
             g.Next.Remove(m.Id);
-            PlayerTimeoutRequest notice = new PlayerTimeoutRequest { game_id = g.Id, player = PlayerOf(g, m), status = how, next_player_ids = g.Next };
+            PlayerTimeoutRequest notice = new PlayerTimeoutRequest { game_id = g.Id, player_id = m.Id, status = how, next_player_ids = g.Next };
             g.Members.ForEach(x => Send(x.Account, "PlayerTimeout", notice));
             List<Member> remaining = g.Members.FindAll(x => x.Out == null);
             if (remaining.Count < 2)
@@ -623,14 +584,16 @@ namespace GameServerStandIn
             }
         }
 
-        private void SetPresent(Game g, Member m, bool present)
+        // Returns whether the presence changed (only in a started game, for a player still in it).
+        private bool SetPresent(Game g, Member m, bool present)
         {
             if (g.Status != GameStatus.PLAYING || m.Out != null || m.Present == present)
             {
-                return;
+                return false;
             }
             m.Present = present;
             ToOthers(g, m.Account, "GamePresence", new GamePresenceRequest { game_id = g.Id, player_id = m.Id, online = present });
+            return true;
         }
 
         private void SetAbsentEverywhere(Account a)

@@ -4,17 +4,13 @@ using System.Threading;
 
 namespace GameServerStandIn
 {
-    /// <summary>Command line: dotnet run --project stubs/Server -- PORT [--log]</summary>
+    /// <summary>Command line: dotnet run --project stubs/Server -- PORT</summary>
     public static class Program
     {
         /// <summary>Starts the server and runs until killed.</summary>
         public static void Main(string[] args)
         {
             GameServer server = new GameServer(args.Length > 0 ? int.Parse(args[0]) : 5000);
-            if (Array.IndexOf(args, "--log") >= 0)
-            {
-                server.Log = line => Console.WriteLine(line);
-            }
             server.Start();
             Console.WriteLine("Stand-in game server listening on port " + server.Port);
             Thread.Sleep(Timeout.Infinite);

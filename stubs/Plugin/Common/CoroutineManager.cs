@@ -9,16 +9,18 @@ namespace RentaBex.Common.Plugin.Manager.Coroutine
     {
         private static CoroutineManager instance;
 
-        /// <summary>Starts the coroutine on the manager's object (made on first use).</summary>
+        /// <summary>Starts the coroutine on the manager (made on an object of its own when none exists yet).</summary>
         public static new UnityEngine.Coroutine StartCoroutine(IEnumerator routine)
         {
             if (instance == null)
-            {
-                GameObject go = new GameObject("CoroutineManager");
-                DontDestroyOnLoad(go);
-                instance = go.AddComponent<CoroutineManager>();
-            }
+                new GameObject("CoroutineManager").AddComponent<CoroutineManager>();
             return ((MonoBehaviour)instance).StartCoroutine(routine);
+        }
+
+        private void Awake()
+        {
+            instance = this;
+            DontDestroyOnLoad(this.gameObject);
         }
     }
 }

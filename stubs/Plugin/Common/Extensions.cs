@@ -8,22 +8,13 @@ namespace RentaBex.Common.Plugin.Utils.Extensions
     public static class CollectionExtensions
     {
         /// <summary>The first item, or the default value when the list is empty.</summary>
-        public static T First<T>(this List<T> list)
-        {
-            return list.Count > 0 ? list[0] : default;
-        }
+        public static T First<T>(this List<T> list) => list.Count > 0 ? list[0] : default;
 
         /// <summary>The last item, or the default value when the list is empty.</summary>
-        public static T Last<T>(this List<T> list)
-        {
-            return list.Count > 0 ? list[list.Count - 1] : default;
-        }
+        public static T Last<T>(this List<T> list) => list.Count > 0 ? list[list.Count - 1] : default;
 
         /// <summary>A new list of the collection's items.</summary>
-        public static List<T> ToList<T>(this ICollection<T> collection)
-        {
-            return new List<T>(collection);
-        }
+        public static List<T> ToList<T>(this ICollection<T> collection) => new List<T>(collection);
     }
 
     /// <summary>Time helpers.</summary>

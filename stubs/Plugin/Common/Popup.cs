@@ -22,10 +22,7 @@ namespace RentaBex.Common.Plugin.UI
         public UI ui;
 
         /// <summary>Shows the popup as it is.</summary>
-        public void Show()
-        {
-            this.gameObject.SetActive(true);
-        }
+        public void Show() => this.gameObject.SetActive(true);
 
         /// <summary>Sets the title and message texts and shows the popup.</summary>
         public void Show(string title, string message)
@@ -36,9 +33,6 @@ namespace RentaBex.Common.Plugin.UI
         }
 
         /// <summary>Hides the popup.</summary>
-        public virtual void Hide()
-        {
-            this.gameObject.SetActive(false);
-        }
+        public virtual void Hide() => this.gameObject.SetActive(false);
     }
 }

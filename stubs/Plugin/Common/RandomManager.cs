@@ -5,9 +5,6 @@ namespace RentaBex.Common.Plugin.Manager.Random
     public static class RandomManager
     {
         /// <summary>A new random seed on each call.</summary>
-        public static int GetSeed()
-        {
-            return System.Random.Shared.Next();
-        }
+        public static int GetSeed() => System.Random.Shared.Next();
     }
 }

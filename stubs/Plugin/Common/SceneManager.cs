@@ -5,15 +5,9 @@ namespace RentaBex.Common.Plugin.Manager.Scene
     public static class SceneManager
     {
         /// <summary>Requests the load of the named scene (done by the engine at the end of the frame).</summary>
-        public static void LoadScene(string name)
-        {
-            UnityEngine.SceneManagement.SceneManager.LoadScene(name);
-        }
+        public static void LoadScene(string name) => UnityEngine.SceneManagement.SceneManager.LoadScene(name);
 
         /// <summary>True when the named scene is the active one.</summary>
-        public static bool IsCurrentScene(string name)
-        {
-            return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == name;
-        }
+        public static bool IsCurrentScene(string name) => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == name;
     }
 }

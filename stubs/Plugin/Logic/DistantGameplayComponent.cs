@@ -1,6 +1,5 @@
 // Stand-in for the game plugin's DistantGameplayComponent: joins a distant gameplay logic to the game server.
 using System.Collections.Generic;
-using com.zenmerix;
 using com.zenmerix.async;
 using RentaBex.PlayReal.Plugin.Domain.GameState;
 using RentaBex.PlayReal.Plugin.Domain.Players;
@@ -40,7 +39,6 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
             this.serverConnection.PlayerTimeoutEvent += this.OnPlayerOut;
             this.serverConnection.GameAbortedEvent += this.OnAborted;
             this.serverConnection.GameOverEvent += this.OnGameOver;
-            this.serverConnection.GameOutcomeEvent += this.OnOutcome;
         }
 
         /// <summary>
@@ -74,28 +72,25 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
             this.serverConnection.PlayerTimeoutEvent -= this.OnPlayerOut;
             this.serverConnection.GameAbortedEvent -= this.OnAborted;
             this.serverConnection.GameOverEvent -= this.OnGameOver;
-            this.serverConnection.GameOutcomeEvent -= this.OnOutcome;
         }
 
-        // Seats (made once, then only their presence), the stored state unless the local one is
-        // longer, and the turn order, from the current game's report.
+        // Seats (made once, in the report's order of game-local ids, then only their presence), the
+        // stored state unless the local one is longer, and the turn order, from the current game's report.
         private void OnStatusReports(List<StatusReport> reports)
         {
             StatusReport report = reports.Find(r => r.game_id == this.gameId);
             if (report == null)
                 return;
 
-            List<Player> players = new List<Player>(report.players);
-            players.Sort((a, b) => a.id.CompareTo(b.id));
             if (this.logic.PlayersSeats.Count == 0)
             {
-                this.logic.PlayersSeats = players.ConvertAll<IPlayerSeat>(p => p.w_w_w_id == this.persistence.ConnectedPlayer.w_w_w_id
+                this.logic.PlayersSeats = report.players.ConvertAll<IPlayerSeat>(p => p.w_w_w_id == this.persistence.ConnectedPlayer.w_w_w_id
                     ? new LocalPlayerSeat(p)
                     : new DistantPlayerSeat(p, p.online));
             }
             else
             {
-                players.ForEach(p => { if (this.Seat(p.id) is DistantPlayerSeat seat) seat.Online = p.online; });
+                report.players.ForEach(p => { if (this.Seat(p.id) is DistantPlayerSeat seat) seat.Online = p.online; });
             }
 
             TState stored = report.GetState<TState>();
@@ -122,33 +117,30 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
             }
         }
 
+        // The seat is already online: the server's presence notice comes first.
         private void OnPlayerJoined(PlayerJoinedGameRequest request)
         {
-            if (request.game_id == this.gameId && this.Seat(request.player.id) is DistantPlayerSeat seat)
-            {
-                seat.Online = true;
+            if (request.game_id == this.gameId && this.Seat(request.player_id) is DistantPlayerSeat seat)
                 this.logic.PlayerJoinGame(seat);
-            }
         }
 
         // When the player out was playing and at least two remain, the turn passes on.
         private void OnPlayerOut(PlayerTimeoutRequest request)
         {
-            IPlayerSeat seat = request.game_id == this.gameId ? this.Seat(request.player.id) : null;
+            IPlayerSeat seat = request.game_id == this.gameId ? this.Seat(request.player_id) : null;
             if (seat == null)
                 return;
 
-            if (request.player.w_w_w_id == this.persistence.ConnectedPlayer.w_w_w_id)
-                this.logic.LocalPlayerQuitGame(seat, request.status);
-            else
-                this.logic.OtherPlayerQuitGame(seat, request.status);
-
-            // A player out of the game is no longer present in it (as the server's reports say).
+            // The local player's seat is the only LocalPlayerSeat; another player out of the game
+            // is no longer present in it (as the server's reports say).
             if (seat is DistantPlayerSeat distant)
             {
+                this.logic.OtherPlayerQuitGame(seat, request.status);
                 distant.Online = false;
                 this.logic.PlayerPresenceUpdated();
             }
+            else
+                this.logic.LocalPlayerQuitGame(seat, request.status);
 
             if (this.logic.CurrentPlayer == seat && request.next_player_ids.Count >= 2)
                 this.logic.UpdateNextPlayer(request.next_player_ids, false);
@@ -166,13 +158,8 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
             {
                 this.gameOver = true;
                 this.logic.SetGameOver();
-            }
-        }
-
-        private void OnOutcome(GameOutcomeRequest request)
-        {
-            if (request.game_id == this.gameId)
                 this.logic.SetGameOutcome(false);
+            }
         }
 
         private IPlayerSeat Seat(int localId)

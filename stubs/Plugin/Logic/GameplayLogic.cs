@@ -15,7 +15,7 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
         List<IPlayerSeat> PlayersSeats { get; set; }
 
         /// <summary>The seat that plays now.</summary>
-        IPlayerSeat CurrentPlayer { get; set; }
+        IPlayerSeat CurrentPlayer { get; }
 
         /// <summary>Sets the turn order; its head plays.</summary>
         void UpdateNextPlayer(List<int> nextPlayers, bool canPlayAI);

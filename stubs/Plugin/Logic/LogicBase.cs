@@ -28,7 +28,7 @@ namespace RentaBex.PlayReal.Plugin.Logic
         public void Log(string message, LogType logType)
         {
             if (this.LogEnabled)
-                Debug.Log(string.Format("[{0}] {1}: {2}", logType, this.GetType().Name, message));
+                Debug.Log($"[{logType}] {this.GetType().Name}: {message}");
         }
     }
 }

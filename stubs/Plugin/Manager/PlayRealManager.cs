@@ -25,15 +25,7 @@ namespace RentaBex.PlayReal.Plugin.Manager
         public Persistence.Persistence Persistence { get; } = new Persistence.Persistence();
 
         /// <summary>The connection to ServerHost:ServerPort, made on first use.</summary>
-        public ServerConnection ServerConnection
-        {
-            get
-            {
-                if (this.serverConnection == null)
-                    this.serverConnection = new ServerConnection(this.ServerHost, this.ServerPort);
-                return this.serverConnection;
-            }
-        }
+        public ServerConnection ServerConnection => this.serverConnection ??= new ServerConnection(this.ServerHost, this.ServerPort);
 
         private void Awake()
         {
@@ -44,8 +36,7 @@ namespace RentaBex.PlayReal.Plugin.Manager
         /// <summary>Raises the messages received from the server on the main thread.</summary>
         private void Update()
         {
-            if (this.serverConnection != null)
-                this.serverConnection.Update();
+            this.serverConnection?.Update();
         }
     }
 }

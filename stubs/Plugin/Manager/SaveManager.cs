@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using RentaBex.PlayReal.Plugin.Domain.GameState;
 using UnityEngine;
@@ -24,23 +25,13 @@ namespace RentaBex.PlayReal.Plugin.Manager.Save
         /// <summary>Reads every file that the pattern ('*' in its last segment) matches, by file name order.</summary>
         public static List<T> GetLocalGameState<T>(string pattern)
         {
-            string path = FullPath(pattern);
-            string folder = Path.GetDirectoryName(path);
-            List<T> states = new List<T>();
+            string path = FullPath(pattern), folder = Path.GetDirectoryName(path);
             if (!Directory.Exists(folder))
-                return states;
-
-            string[] files = Directory.GetFiles(folder, Path.GetFileName(path));
-            Array.Sort(files, StringComparer.Ordinal);
-            foreach (string file in files)
-                states.Add(JsonConvert.DeserializeObject<T>(File.ReadAllText(file), Settings));
-            return states;
+                return new List<T>();
+            return Directory.GetFiles(folder, Path.GetFileName(path)).OrderBy(f => f, StringComparer.Ordinal)
+                .Select(f => JsonConvert.DeserializeObject<T>(File.ReadAllText(f), Settings)).ToList();
         }
 
-        private static string FullPath(string relativePath)
-        {
-            string[] parts = relativePath.Split('\\', '/');
-            return Path.Combine(Application.persistentDataPath, Path.Combine(parts));
-        }
+        private static string FullPath(string relativePath) => Path.Combine(Application.persistentDataPath, Path.Combine(relativePath.Split('\\', '/')));
     }
 }

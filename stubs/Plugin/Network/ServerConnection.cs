@@ -71,8 +71,6 @@ namespace RentaBex.PlayReal.Plugin.Network
         public event Action<GameList> LobbyGameListEvent;
         /// <summary>All this player's games (WhatsNewPussycat(), and when an invitation game starts).</summary>
         public event Action<List<StatusReport>> GameStatusReportAllEvent;
-        /// <summary>One game's report (WhatsNewPussycat(gameId)).</summary>
-        public event Action<StatusReport> GameStatusReportEvent;
         /// <summary>This player's open game was created.</summary>
         public event Action<LobbyGameCreatedRequest> LobbyGameCreatedEvent;
         /// <summary>A game started, or an invitation game was made.</summary>
@@ -95,10 +93,8 @@ namespace RentaBex.PlayReal.Plugin.Network
         public event Action<PlayerTimeoutRequest> PlayerTimeoutEvent;
         /// <summary>A game was aborted.</summary>
         public event Action<GameAbortedRequest> GameAbortedEvent;
-        /// <summary>A game is over (GameOutcomeEvent follows).</summary>
+        /// <summary>A game is over and its outcome final.</summary>
         public event Action<GameOverRequest> GameOverEvent;
-        /// <summary>A game's result.</summary>
-        public event Action<GameOutcomeRequest> GameOutcomeEvent;
         /// <summary>A chat line in a game.</summary>
         public event Action<ChatMessageRequest> ChatMessageEvent;
 
@@ -123,7 +119,12 @@ namespace RentaBex.PlayReal.Plugin.Network
         {
             _generation++;
             _reconnecting = false;
-            Close();
+            lock (_sendLock)
+            {
+                _tcp?.Close();
+                _tcp = null;
+                _writer = null;
+            }
             _state = EConnectionState.Disconnected;
             lock (_received)
             {
@@ -222,16 +223,6 @@ namespace RentaBex.PlayReal.Plugin.Network
             }
         }
 
-        private void Close()
-        {
-            lock (_sendLock)
-            {
-                _tcp?.Close();
-                _tcp = null;
-                _writer = null;
-            }
-        }
-
         // Reads lines until the connection ends.
         private void Read(TcpClient tcp, int generation)
         {
@@ -309,7 +300,6 @@ namespace RentaBex.PlayReal.Plugin.Network
                 case "LobbyPlayerInfo": On(d, generation, () => LobbyPlayerInfoEvent); break;
                 case "LobbyGameList": On(d, generation, () => LobbyGameListEvent); break;
                 case "GameStatusReportAll": On(d, generation, () => GameStatusReportAllEvent); break;
-                case "GameStatusReport": On(d, generation, () => GameStatusReportEvent); break;
                 case "LobbyGameCreated": On(d, generation, () => LobbyGameCreatedEvent); break;
                 case "GameCreated": On(d, generation, () => GameCreatedEvent); break;
                 case "LobbyNewPlayer": On(d, generation, () => LobbyNewPlayerEvent); break;
@@ -321,7 +311,6 @@ namespace RentaBex.PlayReal.Plugin.Network
                 case "PlayerTimeout": On(d, generation, () => PlayerTimeoutEvent); break;
                 case "GameAborted": On(d, generation, () => GameAbortedEvent); break;
                 case "GameOver": On(d, generation, () => GameOverEvent); break;
-                case "GameOutcome": On(d, generation, () => GameOutcomeEvent); break;
                 case "ChatMessage": On(d, generation, () => ChatMessageEvent); break;
                 case "GameData":
                     GameDataRequest data = d.ToObject<GameDataRequest>(Wire.Serializer);
@@ -351,10 +340,10 @@ namespace RentaBex.PlayReal.Plugin.Network
 
         #region Sign-in, lobby, friends
 
-        /// <summary>Signs in; the first sign-in of a login sets its password. Answer: AsyncConnectedEvent or AsyncConnectionErrorEvent.</summary>
+        /// <summary>Signs in; the first sign-in of a login sets its password (session and device are not sent). Answer: AsyncConnectedEvent or AsyncConnectionErrorEvent.</summary>
         public void AuthenticateUser(string login, string password, string session, Devices.Type deviceType, byte[] deviceToken)
         {
-            _credentials = new { login, password, session, device = deviceType, device_token = deviceToken };
+            _credentials = new { login, password };
             Send("AuthenticateUser", _credentials);
         }
 
@@ -388,8 +377,10 @@ namespace RentaBex.PlayReal.Plugin.Network
         /// <summary>Asks for the open games and all this player's games: LobbyGameListEvent then GameStatusReportAllEvent.</summary>
         public void WhatsNewPussycat() => Send("WhatsNew");
 
-        /// <summary>Asks for one game's report: GameStatusReportEvent.</summary>
-        public void WhatsNewPussycat(int gameId) => Send("WhatsNew", new { game_id = gameId });
+        /// <summary>Asks to hear of one game's progress: the stand-in server tells its players unasked, so nothing is sent.</summary>
+        public void WhatsNewPussycat(int gameId)
+        {
+        }
 
         #endregion
 
@@ -447,7 +438,7 @@ namespace RentaBex.PlayReal.Plugin.Network
             Send("Commit", new { game_id = gameId, state = Wire.Encode(state), next_player_ids = nextPlayerIds });
         }
 
-        /// <summary>Ends the game with (game-local id, score) best first: GameOverEvent and GameOutcomeEvent to all.</summary>
+        /// <summary>Ends the game with (game-local id, score) best first: GameOverEvent to all.</summary>
         public void GameOverRequest(int gameId, List<RentaBex.Common.Plugin.Utils.Tuple<int, int>> ranking, object state)
         {
             List<PlayerScore> scores = ranking.ConvertAll(t => new PlayerScore { player_id = t.Item1, score = t.Item2 });
@@ -462,9 +453,6 @@ namespace RentaBex.PlayReal.Plugin.Network
 
         /// <summary>Forfeits: PlayerTimeoutEvent (forfeit) to all, GameAbortedEvent if fewer than two remain.</summary>
         public void GameForfeitRequest(int gameId) => Send("Forfeit", new { game_id = gameId });
-
-        /// <summary>Quits for good: PlayerTimeoutEvent (quit) to all, GameAbortedEvent if fewer than two remain.</summary>
-        public void GameQuitRequest(int gameId) => Send("Quit", new { game_id = gameId });
 
         /// <summary>Sends a chat line to the game's players (the sender too): ChatMessageEvent.</summary>
         public void ChatRequest(int gameId, string text) => Send("Chat", new { game_id = gameId, text });
