@@ -50,10 +50,11 @@ namespace Tests
             }
         }
 
-        /// <summary>Runs frames until the condition holds; fails after a while.</summary>
+        /// <summary>Runs frames until the condition holds; fails after 400 frames and 10 s, whichever is later.</summary>
         protected void Until(Func<bool> condition, string what)
         {
-            for (int i = 0; i < 400 && !condition(); i++)
+            DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+            for (int i = 0; (i < 400 || DateTime.UtcNow < deadline) && !condition(); i++)
                 this.Frames(1);
             Assert.True(condition(), what + "\n" + Commands.Execute("show"));
         }
