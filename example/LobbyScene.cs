@@ -131,9 +131,9 @@ internal static class LobbyScene
     {
         LobbyPlayersView.UI ui = view.ui = new LobbyPlayersView.UI();
         ToggleGroup tabs = Kit.Group("PlayerTabs", canvas);
-        Kit.Toggle("PlayersTab", tabs.transform, tabs, view.ShowOnlineTab, true);
-        ui.FriendsTab = Kit.Toggle("FriendsTab", tabs.transform, tabs, view.ShowFriendsTab);
-        ui.IgnoredTab = Kit.Toggle("IgnoredTab", tabs.transform, tabs, view.ShowIgnoredTab);
+        Kit.Toggle("PlayersTab", tabs.transform, tabs, view.ShowTab, true);
+        ui.FriendsTab = Kit.Toggle("FriendsTab", tabs.transform, tabs, view.ShowTab);
+        ui.IgnoredTab = Kit.Toggle("IgnoredTab", tabs.transform, tabs, view.ShowTab);
         ui.LobbyPlayerItemsParent = Kit.Obj("Players", canvas).transform;
         ui.Blocker = Kit.Obj("Blocker", canvas, false).transform;
 

@@ -24,7 +24,6 @@ namespace RentaBex.PlayReal.Samples.Views
         public class UI
         {
             [Header("Tabs")]
-            public Toggle OnlineTab;
             public Toggle FriendsTab;
             public Toggle IgnoredTab;
 
@@ -206,31 +205,9 @@ namespace RentaBex.PlayReal.Samples.Views
         #region Toggle tab
 
         /// <summary>
-        /// Change handler of the online tab.
+        /// Change handler of the online, friends and ignored tabs: the tab switched on is listed.
         /// </summary>
-        public void ShowOnlineTab(bool isOn)
-        {
-            if (isOn)
-            {
-                RefreshLobbyPlayerList();
-            }
-        }
-
-        /// <summary>
-        /// Change handler of the friends tab.
-        /// </summary>
-        public void ShowFriendsTab(bool isOn)
-        {
-            if (isOn)
-            {
-                RefreshLobbyPlayerList();
-            }
-        }
-
-        /// <summary>
-        /// Change handler of the ignored tab.
-        /// </summary>
-        public void ShowIgnoredTab(bool isOn)
+        public void ShowTab(bool isOn)
         {
             if (isOn)
             {
