@@ -50,11 +50,24 @@ namespace Tests
             Assert.True(condition(), what + "\n" + Show());
         }
 
-        // Bob signs in; his game's details are kept as the lobby keeps them.
-        void NewBob()
+        void NewBob() => bob = Player("bob");
+
+        // A player signs in; their game's details are kept as the lobby keeps them.
+        Peer Player(string login)
         {
-            bob = NewPeer("bob");
-            bob.Connection.GameCreatedEvent += r => { bob.Persistence.CurrentGameDetails = r.details; bob.Persistence.GameType = GameType.ONLINE; };
+            Peer peer = NewPeer(login);
+            peer.Connection.GameCreatedEvent += r => { peer.Persistence.CurrentGameDetails = r.details; peer.Persistence.GameType = GameType.ONLINE; };
+            return peer;
+        }
+
+        // A peer's logic in its started game, with dice of its own (made after the scene load, which destroys scene objects).
+        DistantGameplayLogic LogicOf(Peer peer)
+        {
+            Until(() => peer.Persistence.CurrentGameDetails != null, "game started");
+            List<Die> dice = new List<int> { 0, 1, 2 }.ConvertAll(i => { Die d = new GameObject("PeerDie").AddComponent<Die>(); d.Index = i; return d; });
+            DistantGameplayLogic peerLogic = new DistantGameplayLogic(peer.Connection, peer.Persistence, dice);
+            peerLogic.Init();
+            return peerLogic;
         }
 
         // Alice creates a quick game in the lobby, Bob joins it: both in the game, Alice's turn.
@@ -70,11 +83,7 @@ namespace Tests
             NewBob();
             bob.Connection.LobbyJoinGameRequest(gameId, string.Empty, null);
             Scene("3_Game");
-            Until(() => bob.Persistence.CurrentGameDetails != null, "bob's game started");
-            // Made after the scene load, which destroys scene objects.
-            List<Die> dice = new List<int> { 0, 1, 2 }.ConvertAll(i => { Die d = new GameObject("BobDie").AddComponent<Die>(); d.Index = i; return d; });
-            logic = new DistantGameplayLogic(bob.Connection, bob.Persistence, dice);
-            logic.Init();
+            logic = LogicOf(bob);
             Until(() => Shown("playing User1") && logic.CurrentPlayer != null, "Alice's turn");
         }
 
@@ -85,7 +94,16 @@ namespace Tests
             Frames(2);
         }
 
-        bool BobsTurn => logic.CurrentPlayer is LocalPlayerSeat && logic.State == States.StartPlaying;
+        static bool Starts(DistantGameplayLogic peerLogic) => peerLogic.CurrentPlayer is LocalPlayerSeat && peerLogic.State == States.StartPlaying;
+
+        // A peer rolls and ends the turn once Alice's view has the roll, and has begun its animation.
+        void PeerTurn(DistantGameplayLogic peerLogic)
+        {
+            peerLogic.RollSelectedDice();
+            UntilShown("text User" + peerLogic.CurrentPlayer.LocalId + "Sum: \"" + peerLogic.GetLastDiceSum() + "\"");
+            Frames(20);
+            peerLogic.EndOfTurn();
+        }
 
         void AliceRolls()
         {
@@ -98,6 +116,29 @@ namespace Tests
             => bob.Connection.MultiCastDataRequest(game == 0 ? gameId : game, new List<int> { to }, new Message(state, type));
 
         static GameStateBase Picks(params bool[] picks) => new GameStateBase { Events = new List<IEvent> { new DiceSelected(2, picks.ToList()) } };
+
+        // Alice and the peer play their turns (robots theirs) to the game's end; Alice is shown the winners the peer sees.
+        List<IPlayerSeat> PlayToTheWinner(DistantGameplayLogic peerLogic)
+        {
+            List<IPlayerSeat> winners = null;
+            peerLogic.GameOutcomeEvent += w => winners = w;
+            for (int turn = 0; !Shown("button BackToLobby"); turn++)
+            {
+                Assert.True(turn < 2000, "game over");
+                if (Starts(peerLogic))
+                    PeerTurn(peerLogic);
+                else if (Shown("button RollDice"))
+                {
+                    AliceRolls();
+                    Do("click EndTurn");
+                    Until(() => !Shown("button RollDice"), "Alice's turn ended");
+                }
+                Frames(1);
+            }
+            Until(() => winners != null, "the peer sees the outcome");
+            Assert.Equal("text GameOverText: \"Winner : " + string.Concat(winners.Select(w => "\\n" + w.Name)) + "\"", Line("text GameOverText"));
+            return winners;
+        }
 
         // Back in the lobby, the ended game is not listed to resume: its end was confirmed.
         void BackToLobby_GameNotListed(string status)
@@ -114,34 +155,13 @@ namespace Tests
         public void OnlineGame_MovesReachTheOther_WinnerShownToAll_OutcomeConfirmed()
         {
             StartGame();
-            List<IPlayerSeat> bobSawWinners = null;
-            logic.GameOutcomeEvent += w => bobSawWinners = w;
             AliceRolls();
             Assert.Equal(logic.GetLastDiceValues(1), Enumerable.Range(1, 3).Select(i => int.Parse(Line("die Die" + i).Split(' ')[2])));
             Do("click Die2");
             Until(() => !logic.Dice[0].Selected && logic.Dice[1].Selected, "pick reached Bob");
             Do("click EndTurn");
             UntilShown("playing User2");
-            for (int turn = 0; !Shown("button BackToLobby"); turn++)
-            {
-                Assert.True(turn < 400, "game over");
-                if (BobsTurn)
-                {
-                    // Bob's roll is shown to Alice before he ends his turn.
-                    logic.RollSelectedDice();
-                    UntilShown("text User2Sum: \"" + logic.GetLastDiceSum(2) + "\"");
-                    logic.EndOfTurn();
-                }
-                else if (Shown("button RollDice"))
-                {
-                    AliceRolls();
-                    Do("click EndTurn");
-                    Until(() => !Shown("button RollDice"), "Bob's turn");
-                }
-                Frames(1);
-            }
-            Until(() => bobSawWinners != null, "Bob sees the outcome");
-            Assert.Equal("text GameOverText: \"Winner : " + string.Concat(bobSawWinners.Select(w => "\\n" + w.Name)) + "\"", Line("text GameOverText"));
+            List<IPlayerSeat> bobSawWinners = PlayToTheWinner(logic);
             bobSawWinners.ForEach(w => UntilShown("image User" + w.LocalId + "Crown3"));
             BackToLobby_GameNotListed("FINISHED");
         }
@@ -157,6 +177,37 @@ namespace Tests
             Do("click Forfeit");
             UntilShown("You forfeited");
             Until(() => bobSaw == PlayerTimeoutRequest.PlayerStatus.forfeit && logic.State == States.GameAborted, "Bob sees forfeit and abort");
+        }
+
+        [Fact]
+        public void FirstPlayerForfeitsInAnotherTurn_RobotPlaysHisSeat_TheOthersReachAWinner()
+        {
+            EnterLobby("alice");
+            NewBob();
+            Peer carol = Player("carol");
+            bob.Connection.LobbyGameCreatedEvent += r => gameId = r.game.game_id;
+            bob.Connection.CreateOnlineGame(new GameConfiguration { name = "Bob's game", min_players = 3, max_players = 3, timeout = 180 }, string.Empty, null);
+            Do("toggle OnlineTab");
+            UntilShown("Bob's game");
+            Do("toggle GameItem#1.Select");
+            Do("click JoinGame");
+            UntilShown("WaitSlot2Name: \"alice\"");
+            carol.Connection.LobbyJoinGameRequest(gameId, string.Empty, null);
+            Scene("3_Game");
+            logic = LogicOf(bob);
+            DistantGameplayLogic carols = LogicOf(carol);
+            Until(() => Starts(logic), "Bob plays first");
+            PeerTurn(logic);
+            Until(() => Shown("button RollDice"), "Alice's turn");
+            AliceRolls();
+            Do("click EndTurn");
+            // During Carol's turn the info panel is free for the notice.
+            Until(() => Starts(carols), "Carol's turn");
+            logic.Forfeit();
+            UntilShown("bob leave the game");
+            PlayToTheWinner(carols);
+            // Bob rolled once; his seat's other rolls are the robot's, played by Alice's client.
+            Assert.True(carols.GameState.Events.OfType<DiceRolled>().Count(e => e.PlayerLocalID == 1) > 2);
         }
 
         [Fact]

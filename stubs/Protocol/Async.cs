@@ -49,6 +49,8 @@ namespace com.zenmerix.async
         public GameStatus status;
         /// <summary>Turn order, whose turn it is first.</summary>
         public List<int> next_player_ids;
+        /// <summary>Game-local ids of the players who left the started game; robots play their seats.</summary>
+        public List<int> replaced_player_ids;
         /// <summary>Invitation answers (invitation games only).</summary>
         public Invitation invitation;
         /// <summary>Last committed game state, JSON with type names (null before the first commit).</summary>
@@ -239,7 +241,7 @@ namespace com.zenmerix.async
         public int player_id;
         /// <summary>How.</summary>
         public PlayerStatus status;
-        /// <summary>Turn order without that player.</summary>
+        /// <summary>Turn order, that player's seat kept in it.</summary>
         public List<int> next_player_ids;
     }
 

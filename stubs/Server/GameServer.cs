@@ -307,7 +307,7 @@ namespace GameServerStandIn
                 case "MultiCastData":
                     List<int> to = d["to"].ToObject<List<int>>();
                     GameDataRequest data = new GameDataRequest { game_id = g.Id, from = m.Id, data = (string)d["data"] };
-                    g.Members.FindAll(x => to.Contains(x.Id)).ForEach(x => Send(x.Account, "GameData", data));
+                    g.Members.FindAll(x => to.Contains(x.Id) && x.Out == null).ForEach(x => Send(x.Account, "GameData", data));
                     break;
                 case "Commit":
                     if (g.Status == GameStatus.PLAYING)
@@ -520,7 +520,7 @@ namespace GameServerStandIn
         private void Commit(Game g, string state, List<int> next)
         {
             g.State = state;
-            next = next.FindAll(id => g.Members.Exists(x => x.Id == id && x.Out == null));
+            next = next.FindAll(id => g.Members.Exists(x => x.Id == id));
             if (next.Count > 0)
             {
                 if (g.Next.FirstOrDefault() != next[0])
@@ -547,7 +547,8 @@ namespace GameServerStandIn
             }
         }
 
-        // A player is out for good; the game is aborted when fewer than two remain.
+        // A player is out for good, their seat staying in the turn order for a robot that a
+        // remaining player's client plays; the game is aborted when fewer than two remain.
         private void PlayerOut(Game g, Member m, Out how)
         {
             if (g.Status != GameStatus.PLAYING || m.Out != null)
@@ -560,7 +561,6 @@ namespace GameServerStandIn
             {
                 g.TurnStart = DateTime.UtcNow;
             }
-            g.Next.Remove(m.Id);
             PlayerTimeoutRequest notice = new PlayerTimeoutRequest { game_id = g.Id, player_id = m.Id, status = how, next_player_ids = g.Next };
             g.Members.ForEach(x => Send(x.Account, "PlayerTimeout", notice));
             List<Member> remaining = g.Members.FindAll(x => x.Out == null);
@@ -663,6 +663,7 @@ namespace GameServerStandIn
                 players = g.Members.ConvertAll(x => PlayerOf(g, x)),
                 status = g.Status == GameStatus.PLAYING && !m.Present ? GameStatus.IN_PROGRESS : g.Status,
                 next_player_ids = g.Next,
+                replaced_player_ids = g.Members.FindAll(x => x.Out != null).ConvertAll(x => x.Id),
                 invitation = g.Conf.game_mode != Mode.INVITATION ? null : new Invitation
                 {
                     invited_by = g.InvitedBy,

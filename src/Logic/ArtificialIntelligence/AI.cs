@@ -9,7 +9,8 @@ namespace RentaBex.PlayReal.Samples.Logic.ArtificialIntelligence
 {
     /// <summary>
     /// Plays the robot seats of a game: rolls all dice, rerolls the dice below 4 once if any, and
-    /// ends the turn, pausing so the view can animate each step.
+    /// ends the turn, pausing so the view can animate each step. A turn that a player who left had
+    /// started goes on from its rolls.
     /// </summary>
     public class AI
     {
@@ -67,20 +68,25 @@ namespace RentaBex.PlayReal.Samples.Logic.ArtificialIntelligence
             if (this.Stopped())
                 yield break;
 
-            // The turn started with all dice selected: roll them all.
-            this.Roll(AIStates.DiceRolled);
-            yield return new WaitForSeconds(RollPause);
-            if (this.Stopped())
-                yield break;
+            // A new turn starts with all dice selected: roll them all. A turn already rolled in goes
+            // on from its last roll, in the state LocalPlayerTurn gives such a turn.
+            if (this.logic.IsFirtDiceRoll())
+            {
+                this.Roll(AIStates.DiceRolled);
+                yield return new WaitForSeconds(RollPause);
+                if (this.Stopped())
+                    yield break;
+            }
+            else
+                this.logic.State = States.DiceRolled;
 
-            // Pick the dice below 4, and only those.
+            // Pick the dice below 4, and only those, while a roll is left.
             List<int> values = this.logic.GetLastDiceValues(this.logic.CurrentPlayer.LocalId);
             bool reroll = false;
             foreach (Die die in this.logic.Dice)
             {
                 bool low = values[die.Index] < 4;
-                this.logic.ChangeDiceSelection(die.Index, low);
-                reroll |= low;
+                reroll |= this.logic.TryChangeDiceSelection(die.Index, low) && low;
             }
 
             if (reroll)

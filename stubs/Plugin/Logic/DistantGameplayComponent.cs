@@ -10,7 +10,9 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
 {
     /// <summary>
     /// Passes the server's notices about the current game to a distant gameplay logic, and the
-    /// logic's commits and leaving to the server. Notices about other games are ignored.
+    /// logic's commits and leaving to the server. Notices about other games are ignored. The seat
+    /// of a player who leaves the started game becomes a robot, which the client of the remaining
+    /// player with the lowest game-local id plays.
     /// </summary>
     public class DistantGameplayComponent<TState, TMessage> where TState : GameStateBase
     {
@@ -74,8 +76,9 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
             this.serverConnection.GameOverEvent -= this.OnGameOver;
         }
 
-        // Seats (made once, in the report's order of game-local ids, then only their presence), the
-        // stored state unless the local one is longer, and the turn order, from the current game's report.
+        // Seats (made once, in the report's order of game-local ids, then only their presence and
+        // robots), the stored state unless the local one is longer, and the turn order, from the
+        // current game's report.
         private void OnStatusReports(List<StatusReport> reports)
         {
             StatusReport report = reports.Find(r => r.game_id == this.gameId);
@@ -92,20 +95,27 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
             {
                 report.players.ForEach(p => { if (this.Seat(p.id) is DistantPlayerSeat seat) seat.Online = p.online; });
             }
+            report.replaced_player_ids.ForEach(this.ReplaceByRobot);
 
             TState stored = report.GetState<TState>();
             if (stored != null && stored.Events.Count >= this.logic.GameState.Events.Count)
                 this.logic.GameState = stored;
 
-            this.logic.UpdateNextPlayer(report.next_player_ids, false);
+            this.logic.UpdateNextPlayer(report.next_player_ids, this.PlaysRobots());
             this.logic.RefreshGameStatus(report);
         }
 
-        // Messages of a finished game (the NEXTPLAYER sent after the game over) are dropped.
+        // Messages of a finished game (the NEXTPLAYER sent after the game over) are dropped. When a
+        // message passes the turn to a robot, the client that plays robots starts it.
         private void OnData(int gameId, int from, object message)
         {
             if (gameId == this.gameId && !this.gameOver && message is TMessage received)
+            {
+                IPlayerSeat playing = this.logic.CurrentPlayer;
                 this.logic.MessageReceived(received);
+                if (this.logic.CurrentPlayer != playing && this.logic.CurrentPlayer is RobotPlayerSeat && this.PlaysRobots())
+                    this.logic.UpdateNextPlayer(this.logic.GameState.NextPlayers, true);
+            }
         }
 
         private void OnPresence(GamePresenceRequest request)
@@ -124,7 +134,8 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
                 this.logic.PlayerJoinGame(seat);
         }
 
-        // When the player out was playing and at least two remain, the turn passes on.
+        // When at least two players remain, the seat becomes a robot. The robot goes on with the
+        // turn of the player who left, or with its own when this client has just come to play robots.
         private void OnPlayerOut(PlayerTimeoutRequest request)
         {
             IPlayerSeat seat = request.game_id == this.gameId ? this.Seat(request.player_id) : null;
@@ -142,8 +153,13 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
             else
                 this.logic.LocalPlayerQuitGame(seat, request.status);
 
-            if (this.logic.CurrentPlayer == seat && request.next_player_ids.Count >= 2)
-                this.logic.UpdateNextPlayer(request.next_player_ids, false);
+            if (this.logic.PlayersSeats.FindAll(s => !(s is RobotPlayerSeat) && s != seat).Count < 2)
+                return;
+
+            bool playedRobots = this.PlaysRobots();
+            this.ReplaceByRobot(seat.LocalId);
+            if (this.logic.CurrentPlayer == seat || (this.logic.CurrentPlayer is RobotPlayerSeat && !playedRobots && this.PlaysRobots()))
+                this.logic.UpdateNextPlayer(request.next_player_ids, this.PlaysRobots());
         }
 
         private void OnAborted(GameAbortedRequest request)
@@ -165,6 +181,20 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
         private IPlayerSeat Seat(int localId)
         {
             return this.logic.PlayersSeats.Find(s => s.LocalId == localId);
+        }
+
+        // The seat, under the same game-local id and name, is played by a robot from now on.
+        private void ReplaceByRobot(int localId)
+        {
+            int index = this.logic.PlayersSeats.FindIndex(s => s.LocalId == localId);
+            if (index >= 0 && !(this.logic.PlayersSeats[index] is RobotPlayerSeat))
+                this.logic.PlayersSeats[index] = new RobotPlayerSeat(localId, this.logic.PlayersSeats[index].Name);
+        }
+
+        // The remaining player with the lowest game-local id plays the robots; on their client only.
+        private bool PlaysRobots()
+        {
+            return this.logic.PlayersSeats.Find(s => !(s is RobotPlayerSeat)) is LocalPlayerSeat;
         }
     }
 }
