@@ -50,8 +50,6 @@ namespace Tests
             Assert.True(condition(), what + "\n" + Show());
         }
 
-        void NewBob() => bob = Player("bob");
-
         // A player signs in; their game's details are kept as the lobby keeps them.
         Peer Player(string login)
         {
@@ -80,7 +78,7 @@ namespace Tests
             var details = PlayRealManager.Instance.Persistence;
             Until(() => details.CurrentGameDetails != null, "game created");
             gameId = details.CurrentGameDetails.game_id;
-            NewBob();
+            bob = Player("bob");
             bob.Connection.LobbyJoinGameRequest(gameId, string.Empty, null);
             Scene("3_Game");
             logic = LogicOf(bob);
@@ -183,7 +181,7 @@ namespace Tests
         public void FirstPlayerForfeitsInAnotherTurn_RobotPlaysHisSeat_TheOthersReachAWinner()
         {
             EnterLobby("alice");
-            NewBob();
+            bob = Player("bob");
             Peer carol = Player("carol");
             bob.Connection.LobbyGameCreatedEvent += r => gameId = r.game.game_id;
             bob.Connection.CreateOnlineGame(new GameConfiguration { name = "Bob's game", min_players = 3, max_players = 3, timeout = 180 }, string.Empty, null);
@@ -214,7 +212,7 @@ namespace Tests
         public void PlayerTimesOut_Shown_GameAborted_AbortConfirmed()
         {
             EnterLobby("alice");
-            NewBob();
+            bob = Player("bob");
             bob.Connection.CreateOnlineGame(new GameConfiguration { name = "Bob's game", min_players = 2, max_players = 2, timeout = 2, game_mode = Mode.oneway }, string.Empty, null);
             Do("toggle OnlineTab");
             UntilShown("Bob's game");

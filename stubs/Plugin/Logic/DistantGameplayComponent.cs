@@ -158,8 +158,9 @@ namespace RentaBex.PlayReal.Plugin.Logic.Gameplay
 
             bool playedRobots = this.PlaysRobots();
             this.ReplaceByRobot(seat.LocalId);
-            if (this.logic.CurrentPlayer == seat || (this.logic.CurrentPlayer is RobotPlayerSeat && !playedRobots && this.PlaysRobots()))
-                this.logic.UpdateNextPlayer(request.next_player_ids, this.PlaysRobots());
+            bool playsRobots = this.PlaysRobots();
+            if (this.logic.CurrentPlayer == seat || (this.logic.CurrentPlayer is RobotPlayerSeat && playsRobots && !playedRobots))
+                this.logic.UpdateNextPlayer(request.next_player_ids, playsRobots);
         }
 
         private void OnAborted(GameAbortedRequest request)
