@@ -72,10 +72,10 @@ internal static class GameScene
         ui.EndTurnButton.gameObject.SetActive(false);
         Kit.Button("Quit", canvas, view.ShowPopupQuit);
 
-        // Quit popup: button 0 leaves the game (every local game, and oneway online games); button 1 forfeits.
+        // Quit popup: button 0 forfeits (online games); button 1 leaves the game (local games, and oneway online games).
         Popup quit = Kit.Popup<Popup>("PopupQuit", canvas, true);
-        quit.ui.Buttons.Add(Kit.Button("Leave", quit.transform, view.LeaveGame));
         quit.ui.Buttons.Add(Kit.Button("Forfeit", quit.transform, view.Forfeit));
+        quit.ui.Buttons.Add(Kit.Button("Leave", quit.transform, view.LeaveGame));
         ui.PopupQuit = quit;
         Popup error = Kit.Popup<Popup>("PopupConnectionError", canvas, false);
         error.ui.Buttons.Add(Kit.Button("LeaveToMenu", error.transform, view.ShowMainMenuView));

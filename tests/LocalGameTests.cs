@@ -7,6 +7,7 @@ using RentaBex.PlayReal.Plugin.Domain.Players;
 using RentaBex.PlayReal.Plugin.Manager;
 using RentaBex.PlayReal.Samples.Domain.Game;
 using RentaBex.PlayReal.Samples.Logic.Gameplay;
+using RentaBex.PlayReal.Samples.UI;
 using UnityEngine;
 using Xunit;
 
@@ -90,6 +91,14 @@ namespace Tests
             Assert.DoesNotContain("LocalSlot2Name", s);
             Assert.DoesNotContain("LocalSlot3First", s);
             Assert.Contains("button CreateLocalGame (disabled)", s);
+
+            // A source that creates another item, one not yet started, fills the slot with that item.
+            GameObject robot = EngineHost.MakePrefab(new GameObject("Robot"));
+            robot.tag = "DraggableAIHard";
+            Draggable source = UnityEngine.Object.FindObjectOfType<Draggable>();
+            source.ItemToCreate = robot.AddComponent<Draggable>();
+            this.Do("drag " + source.name + " LocalSlot2");
+            Assert.Contains("text LocalSlot2Name: \"AI Hard\"", Show());
         }
 
         [Fact]

@@ -175,6 +175,25 @@ namespace Tests
             Do("click Forfeit");
             UntilShown("You forfeited");
             Until(() => bobSaw == PlayerTimeoutRequest.PlayerStatus.forfeit && logic.State == States.GameAborted, "Bob sees forfeit and abort");
+
+            // Back in the lobby, a reconnection reaches the lobby alone, not the game left behind.
+            Do("click BackToLobby");
+            Scene("2_Lobby");
+            bool reconnected = false;
+            PlayRealManager.Instance.ServerConnection.ReconnectedToServerEvent += () => reconnected = true;
+            int port = Server.Port;
+            Server.Stop();
+            Frames(10);
+            GameServer again = new GameServer(port);
+            again.Start();
+            try
+            {
+                Wait(() => reconnected, "reconnected");
+            }
+            finally
+            {
+                again.Stop();
+            }
         }
 
         [Fact]
@@ -187,9 +206,12 @@ namespace Tests
             bob.Connection.CreateOnlineGame(new GameConfiguration { name = "Bob's game", min_players = 3, max_players = 3, timeout = 180 }, string.Empty, null);
             Do("toggle OnlineTab");
             UntilShown("Bob's game");
+            // Carol joins once the server has Alice as the second player (the popup shows her at once).
+            bool aliceJoined = false;
+            bob.Connection.LobbyNewPlayerEvent += r => aliceJoined = true;
             Do("toggle GameItem#1.Select");
             Do("click JoinGame");
-            UntilShown("WaitSlot2Name: \"alice\"");
+            Until(() => aliceJoined, "Alice joined");
             carol.Connection.LobbyJoinGameRequest(gameId, string.Empty, null);
             Scene("3_Game");
             logic = LogicOf(bob);

@@ -90,7 +90,7 @@ namespace RentaBex.PlayReal.Samples.UI
                 clone.transform.position = this.transform.position;
                 clone.transform.localScale = Vector3.one;
                 // Drawn after, and so above, the other children of the canvas.
-                clone.RectTransform.SetAsLastSibling();
+                clone.transform.SetAsLastSibling();
                 clone._createNewDraggable = false;
 
                 // Listeners receive (source, clone).

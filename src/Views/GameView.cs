@@ -148,8 +148,8 @@ namespace RentaBex.PlayReal.Samples.Views
 
             if (PlayRealManager.Instance.Persistence.GameType != GameType.ONLINE)
             {
-                forfeitButton.gameObject.SetActive(true);
-                leaveButton.gameObject.SetActive(false);
+                forfeitButton.gameObject.SetActive(false);
+                leaveButton.gameObject.SetActive(true);
                 text = "Are you sure you want to quit?";
             }
             else if (PlayRealManager.Instance.Persistence.CurrentGameDetails.configuration.game_mode == GameConfiguration.GameMode.oneway)
@@ -160,8 +160,8 @@ namespace RentaBex.PlayReal.Samples.Views
             }
             else
             {
-                forfeitButton.gameObject.SetActive(false);
-                leaveButton.gameObject.SetActive(true);
+                forfeitButton.gameObject.SetActive(true);
+                leaveButton.gameObject.SetActive(false);
                 text = "Are you sure you want to forfeit?";
             }
 

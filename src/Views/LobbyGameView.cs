@@ -828,6 +828,7 @@ namespace RentaBex.PlayReal.Samples.Views
             IsDestroyed = true;
             _lobbyGameLogic.LobbyResumeGameListEvent -= LobbyGameLogic_LobbyResumeGameListEvent;
             _lobbyGameLogic.LobbyOpenGameListEvent -= LobbyGameLogic_LobbyOpenGameListEvent;
+            _lobbyGameLogic.InvitationArrivedEvent -= LobbyGameLogic_InvitationArrivedEvent;
             _lobbyGameLogic.InvitationAcceptedEvent -= LobbyGameLogic_InvitationAcceptedEvent;
             _lobbyGameLogic.InvitationRejectedEvent -= LobbyGameLogic_InvitationRejectedEvent;
             _lobbyGameLogic.LobbyNewPlayerEvent -= LobbyGameLogic_LobbyNewPlayerEvent;

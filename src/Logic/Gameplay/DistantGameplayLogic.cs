@@ -431,6 +431,9 @@ namespace RentaBex.PlayReal.Samples.Logic.Gameplay
             // The base is disposed before the component.
             base.Dispose();
             DistantGameplayComponent.Dispose();
+            ServerConnection.DisconnectedFromServerEvent -= ServerConnection_DisconnectedFromServerEvent;
+            ServerConnection.ReconnectedToServerEvent -= ServerConnection_ReconnectedToServerEvent;
+            ServerConnection.CantReconnectToServerEvent -= ServerConnection_CantReconnectToServerEvent;
         }
         #endregion
     }

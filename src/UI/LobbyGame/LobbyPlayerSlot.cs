@@ -185,7 +185,7 @@ namespace RentaBex.PlayReal.Samples.UI.LobbyGame
                     playerSeat = new LocalPlayerSeat(PlayRealManager.Instance.Persistence.ConnectedPlayer);
                     break;
                 case LobbyPlayerSlotState.LocalPlayer:
-                    playerSeat = new LocalPlayerSeat(0, ui.PlayerName.text);
+                    playerSeat = new LocalPlayerSeat(0, ui.PlayerNameInputField.text);
                     break;
                 case LobbyPlayerSlotState.OnlinePlayer:
                     playerSeat = new DistantPlayerSeat(OnlinePlayer, false);
