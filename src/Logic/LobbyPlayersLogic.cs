@@ -58,8 +58,7 @@ namespace RentaBex.PlayReal.Samples.Logic
 		/// </summary>
 		public IPlayer GetBuddy(int DoWId)
 		{
-			IPlayer buddy = null;
-			buddy = _onlinePlayers.Find(p => p.w_w_w_id == DoWId);
+			IPlayer buddy = _onlinePlayers.Find(p => p.w_w_w_id == DoWId);
 			if(buddy == null)
 			{
 				buddy = _asyncBuddyListContentRequest.buddies.player.Find(p => p.w_w_w_id == DoWId);

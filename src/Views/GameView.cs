@@ -132,10 +132,10 @@ namespace RentaBex.PlayReal.Samples.Views
         {
             // The pressed object must carry the Die component itself. The handler does not look in
             // parents.
-            Die data = ((PointerEventData)eventData).rawPointerPress.GetComponent<Die>();
+            Die die = ((PointerEventData)eventData).rawPointerPress.GetComponent<Die>();
             // The view does not change the die here. Its animation is refreshed when
             // DiePickedIndexEvent arrives.
-            _gameplayLogic.TryChangeDiceSelection(data.Index, !data.Selected);
+            _gameplayLogic.TryChangeDiceSelection(die.Index, !die.Selected);
         }
 
         public void ShowPopupQuit()
@@ -233,7 +233,7 @@ namespace RentaBex.PlayReal.Samples.Views
             // The values are read after the logic has rolled (RollSelectedDice in RollDice runs
             // before this coroutine starts), so each spin ends on the new face. The list is
             // indexed by Die.Index, which must match the die's position in it.
-            List<int> lastDicesSelected = _gameplayLogic.GetLastDiceValues(-1);
+            List<int> lastDiceValues = _gameplayLogic.GetLastDiceValues(-1);
 
             foreach (int index in dicesToRoll)
             {
@@ -243,7 +243,7 @@ namespace RentaBex.PlayReal.Samples.Views
                 _gameplayLogic.ChangeDiceSelection(d.Index, false);
                 // A face value v picks DiceFaceUpRotation[v - 1]. A rolled 4 uses entry 3, so the
                 // list needs one rotation per face, starting at face 1.
-                d.AutoRotation.StartAutoritation(1, DiceFaceUpRotation[lastDicesSelected[index] - 1]);
+                d.AutoRotation.StartAutoritation(1, DiceFaceUpRotation[lastDiceValues[index] - 1]);
             }
             ui.RollDiceButton.interactable = false;
             ui.EndTurnButton.interactable = false;
@@ -340,15 +340,15 @@ namespace RentaBex.PlayReal.Samples.Views
                 ui.EndTurnButton.interactable = !_gameplayLogic.IsFirtDiceRoll();
             }
 
-            List<int> lastDicesSelected = _gameplayLogic.GetLastDiceValues(-1);
-            if (lastDicesSelected != null)
+            List<int> lastDiceValues = _gameplayLogic.GetLastDiceValues(-1);
+            if (lastDiceValues != null)
             {
                 for (int i = 0; i < 3; i++)
                 {
                     // A value of 0 or less has no face to show, and that die is left as it is.
-                    if (lastDicesSelected[i] > 0)
+                    if (lastDiceValues[i] > 0)
                     {
-                        ui.Dice[i].AutoRotation.StartAutoritation(0, DiceFaceUpRotation[lastDicesSelected[i] - 1]);
+                        ui.Dice[i].AutoRotation.StartAutoritation(0, DiceFaceUpRotation[lastDiceValues[i] - 1]);
                     }
                 }
             }

@@ -9,7 +9,7 @@ using RentaBex.Common.Plugin.UI;
 using RentaBex.PlayReal.Plugin.Domain.GameState;
 using RentaBex.PlayReal.Samples.UI;
 using com.zenmerix;
-using com.zenmerix.@async;
+using com.zenmerix.async;
 using UnityEngine;
 using UnityEngine.UI;
 using RentaBex.Common.Plugin.Utils.Extensions;

@@ -279,8 +279,8 @@ namespace RentaBex.PlayReal.Samples.Logic.Gameplay
             {
                 // The pairs are (LocalId, score) in the order GetOrderedWinnerGame returns. A null
                 // ranking sends no game-over request.
-                var test = ranked.ConvertAll(ow => new RentaBex.Common.Plugin.Utils.Tuple<int, int>(ow.LocalId, GetScore(ow.LocalId)));
-                ServerConnection.GameOverRequest(Persistence.CurrentGameDetails.game_id,test,
+                var scores = ranked.ConvertAll(ow => new RentaBex.Common.Plugin.Utils.Tuple<int, int>(ow.LocalId, GetScore(ow.LocalId)));
+                ServerConnection.GameOverRequest(Persistence.CurrentGameDetails.game_id,scores,
                     GameState);
             }
         }
@@ -298,11 +298,11 @@ namespace RentaBex.PlayReal.Samples.Logic.Gameplay
 
         void SendSelectedDiceMessage(List<bool> diceSelectionState)
         {
-            var message = new GameStateBase();
-            message.Events = new List<IEvent>();
-            message.Events.Add(new DiceSelected(CurrentPlayer.LocalId, diceSelectionState));
+            var gameState = new GameStateBase();
+            gameState.Events = new List<IEvent>();
+            gameState.Events.Add(new DiceSelected(CurrentPlayer.LocalId, diceSelectionState));
           
-            var msg = new Message(message, MessageType.SELECTDICE);
+            var msg = new Message(gameState, MessageType.SELECTDICE);
             // Sent only to the other seats; the sender has already applied its own selection.
             ServerConnection.MultiCastDataRequest(Persistence.CurrentGameDetails.game_id, GetPlayersIdsExceptCurrentPlayer, msg);
         }

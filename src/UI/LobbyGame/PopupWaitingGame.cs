@@ -189,8 +189,7 @@ namespace RentaBex.PlayReal.Samples.UI.LobbyGame
         /// </summary>
         private LobbyPlayerSlot GetLobbyPlayerSlot(com.zenmerix.Player player)
         {
-            LobbyPlayerSlot lps = uiPopupWaitingGame.LobbyPlayerSlots.Find(l => { return l.OnlinePlayer != null && l.OnlinePlayer.w_w_w_id == player.w_w_w_id; });
-            return lps;
+            return uiPopupWaitingGame.LobbyPlayerSlots.Find(l => { return l.OnlinePlayer != null && l.OnlinePlayer.w_w_w_id == player.w_w_w_id; });
         }
 
         #endregion functions
