@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Local games and replays (jobs 6 to 9), as alice runs them from the lobby.</summary>
+    /// <summary>Local games and replays, as alice runs them from the lobby.</summary>
     public class LocalGameTests : ClientTest, IDisposable
     {
         readonly StringWriter errors = new StringWriter();

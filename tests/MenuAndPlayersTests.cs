@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 1 to 5: the main menu (connect, sign in, lobby and back) and the lobby's player lists and buddy popup.</summary>
+    /// <summary>The main menu (connect, sign in, lobby and back) and the lobby's player lists and buddy popup.</summary>
     public class MenuAndPlayersTests : ClientTest
     {
         private static string Shown() => Example.Commands.Execute("show");
@@ -32,7 +32,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job1_ConnectThenDisconnect()
+        public void ConnectThenDisconnect()
         {
             this.Do("click Connect");
             string menu = this.UntilShown("Status: \"Connected\"");
@@ -44,7 +44,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job2_SignIn_StoresSessionAndPlayer()
+        public void SignIn_StoresSessionAndPlayer()
         {
             this.SignIn("alice");
             string menu = this.UntilShown("Signed in as alice");
@@ -79,7 +79,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job3_ToTheLobbyAndBackWithEscape()
+        public void ToTheLobbyAndBackWithEscape()
         {
             this.EnterLobby("alice");
             this.Do("key Escape");
@@ -90,7 +90,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job4_OnlineFriendsAndIgnoredTabs()
+        public void OnlineFriendsAndIgnoredTabs()
         {
             Peer bob = this.InLobby("bob");
             Peer carol = this.InLobby("carol");
@@ -118,7 +118,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job5_MakeFriendAndUndo_PopupShowsInfo()
+        public void MakeFriendAndUndo_PopupShowsInfo()
         {
             this.InLobby("bob");
             this.EnterLobby("alice");

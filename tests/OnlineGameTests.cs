@@ -19,7 +19,7 @@ using Mode = com.zenmerix.async.GameConfiguration.GameMode;
 
 namespace Tests
 {
-    /// <summary>Online games (jobs 13, 14, 16): Alice in the game scene, Bob through his own DistantGameplayLogic.</summary>
+    /// <summary>Online games: Alice in the game scene, Bob through his own DistantGameplayLogic.</summary>
     public class OnlineGameTests : ClientTest, IDisposable
     {
         readonly StringWriter errors = new StringWriter();

@@ -10,7 +10,7 @@ using Mode = com.zenmerix.async.GameConfiguration.GameMode;
 
 namespace Tests
 {
-    /// <summary>Online lobby jobs 10, 11, 12, 15: the view's player and peers.</summary>
+    /// <summary>Online lobby: the view's player and peers.</summary>
     public class OnlineLobbyTests : ClientTest
     {
         static GameConfiguration Conf(int players, Mode mode = Mode.MATCHMAKING, int first = 0)
